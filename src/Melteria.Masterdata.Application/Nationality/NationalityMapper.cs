@@ -1,0 +1,46 @@
+using Melteria.Masterdata.Args.Nationality;
+
+namespace Melteria.Masterdata.Nationality;
+
+public static class NationalityMapper
+{
+    public static NationalityDto ToNationalityDto(this NationalityEntity source)
+    {
+        return new NationalityDto(
+            source.Id,
+            source.Code,
+            source.Name,
+            source.SecondaryLanguageName,
+            source.Description,
+            source.IsActive
+            );
+    }
+    
+    public static NationalityCreateFilteredQueryArgs ToNationalityCreateFilteredQueryArgs(this NationalityGetListDto source)
+    {
+        var createfilter = new NationalityCreateFilteredQueryArgs
+        {
+          Code = source.Code,
+          Name = source.Name,
+          SecondaryLanguageName = source.SecondaryLanguageName,
+          Description = source.Description,
+          IsActive = source.IsActive,
+        };
+
+        return createfilter;
+    }
+    
+     public static UpdateNationalityArgs ToUpdateNationalityArgs(this CreateUpdateNationalityDto source)
+    {
+        var updateNationalityArgs = new UpdateNationalityArgs
+        {
+            Code = source.Code,
+            Name = source.Name,
+            SecondaryLanguageName = source.SecondaryLanguageName,
+            Description = source.Description,
+            IsActive = source.IsActive,
+        };
+
+        return updateNationalityArgs;
+    }
+}

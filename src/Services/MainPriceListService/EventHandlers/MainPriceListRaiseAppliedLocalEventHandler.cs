@@ -1,0 +1,63 @@
+using Melteria.Abp.ObjectMapping.Extensions;
+using Melteria.Masterdata.CoveragePlanService;
+using Melteria.Masterdata.LocalEventArgs.MainPriceListService;
+using Microsoft.Extensions.Logging;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Volo.Abp;
+using Volo.Abp.DependencyInjection;
+using Volo.Abp.EventBus;
+using Volo.Abp.Threading;
+using Volo.Abp.Uow;
+
+namespace Melteria.Masterdata.MainPriceListService.EventHandlers
+{
+    public class MainPriceListRaiseAppliedLocalEventHandler : LocalEventHandlerBase<MainPriceListRaiseAppliedLocalEventHandler, MainPriceListRaiseAppliedLocalEto>
+    {
+        private CoveragePlanServiceManager _coveragePlanServiceManager => LazyServiceProvider.LazyGetRequiredService<CoveragePlanServiceManager>();
+
+
+        [UnitOfWork]
+        public override async Task ProcessEventAsync(MainPriceListRaiseAppliedLocalEto eventData, string tenantName)
+        {
+            //Handle the event
+            var result = await _coveragePlanServiceManager.RaiseMainPriceListServicesPriceAsync(eventData.MainPriceListId, eventData.RaisePercentage);
+            if (result.IsSuccess)
+            {
+                Logger.LogInformation("Coverage Plan Service Price List Value Object Updated {service}", nameof(MainPriceListRaiseAppliedLocalEventHandler));
+            }
+
+        }
+
+        /// <summary>
+        /// Defines the initial scope information, If <see cref="LocalEventHandlerBase{TEventHandler,TEvent}.Logger"/> is provided to the event data.
+        /// </summary>
+        /// <param name="eventData"></param>
+        /// <returns>Dictionary that contains the key-value pairs representing the scopes to be defined</returns>
+        /// <example>
+        /// <code>
+        ///     Inside the method you can write your own contextual code as follows:
+        ///         protected override Dictionary<string, string> GetScopeInformation(
+        ///         MainPriceListRaiseAppliedLocalEto eventData)
+        ///         {
+        ///             var dictionary = base.GetScopeInformation(eventData);
+        ///             {
+        ///                 dictionary.Add("contextId", eventData.Id);
+        ///             }
+        ///             return dictionary;
+        ///         }
+        ///
+        ///
+        ///
+        /// </code>
+        /// </example>
+        protected override Dictionary<string, string> GetScopeInformation(MainPriceListRaiseAppliedLocalEto eventData)
+        {
+            var dictionary = base.GetScopeInformation(eventData);
+            dictionary.Add("TenantId", eventData.TenantId.ToString());
+            dictionary.Add("MainPriceListId", eventData.MainPriceListId.ToString());
+            return dictionary;
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using FluentResults;
+using Melteria.Core.Extensions;
+using Melteria.Masterdata.Base.LocationData;
+using Melteria.Masterdata.Base.Workshift;
+using Melteria.Masterdata.Din105.MedicalContractList;
+using Melteria.Masterdata.EntryLog;
+using Melteria.Masterdata.Excels;
+using Melteria.Masterdata.ICDL.ICD;
+using Melteria.Masterdata.PagedResultToSelectTwo;
+using Melteria.Masterdata.Permissions;
+using Melteria.Masterdata.PriceListTreatment;
+using Melteria.Masterdata.SelectableFilterOptions;
+using Melteria.Shared.Application;
+using Melteria.Shared.Common;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Application.Services;
+using Volo.Abp.Auditing;
+using Volo.Abp.Authorization.Permissions;
+using Volo.Abp.BlobStoring;
+using Volo.Abp.ObjectMapping;
+
+namespace Melteria.Masterdata.CoveragePlan
+{
+    public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanAppService
+    {
+        public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>> SearchByProviderIdAodSelectTwoAsync(
+            Guid providerId,
+            string term)
+        {
+            var query = (await _coveragePlanManager.GetQueryableAsync()).Value;
+            query = query.Where(x => x.InsuranceProvider.InsuranceProviderId == providerId &&
+                                     (x.Name.Trim().ToLower().Contains(term.Trim().ToLower())));
+            var selectTwos = query.Select(x => new SelectTwoDto<Guid>(x.Id)
+            {
+                Text = x.Name,
+                SecondaryText = x.SecondaryLanguageName
+            }).ToList();
+
+            var resultSelectTwo = new PagedResultSelectDto<SelectTwoDto<Guid>>
+            {
+                Results = selectTwos,
+                TotalCount = selectTwos.Count
+            };
+            return Result.Ok(resultSelectTwo).ToResultDto();
+        }
+
+        public async Task<ResultDto<List<SelectTwoDto<Guid>>>> SearchByProviderIdAodAndActiveAsync(Guid providerId)
+        {
+            var useCoveragePlanIfDisabled = false;
+
+            var useCoveragePlanIfDisabledPermission = await LazyServiceProvider.LazyGetRequiredService<IPermissionDefinitionManager>().GetOrNullAsync("Ris.UseCoveragePlanIfDisabled");
+            if (useCoveragePlanIfDisabledPermission != null)
+            {
+                useCoveragePlanIfDisabled = await AuthorizationService.IsGrantedAsync("Ris.UseCoveragePlanIfDisabled");
+            }
+
+
+            var query = (await _coveragePlanManager.GetQueryableAsync()).Value;
+            query = query.Where(x => ((x.Active &&
+                                       x.InsuranceProvider
+                                           .InsuranceProviderId == providerId) &&
+                                      (x.Active ||
+                                       x.ShowInMenuIfNotActive ||
+                                       useCoveragePlanIfDisabled ==
+                                       true)));
+            var selectTwos = query.Select(x => new SelectTwoDto<Guid>(x.Id)
+            {
+                Text = x.Name,
+                SecondaryText = x.SecondaryLanguageName
+            }).ToList();
+
+            return Result.Ok(selectTwos).ToResultDto();
+        }
+    }
+}
