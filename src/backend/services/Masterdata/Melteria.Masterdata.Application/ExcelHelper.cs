@@ -56,7 +56,7 @@ public static class ExcelHelper
         }
     }
 
-    internal static void WriteSheetHeaders(ISheet sheet,  IStringLocalizer localizer)
+    internal static void WriteSheetHeaders(this ISheet sheet,  IStringLocalizer localizer)
     {
         IRow headerRow = sheet.CreateRow(0);
         headerRow.CreateCell(0).SetCellValue(localizer["Name"]);
@@ -106,14 +106,14 @@ public static class ExcelHelper
 
   
 
-    internal static void WriteDataRow(ISheet sheet, int rowIndex,ExportToExcelBaseDto? item)
+    internal static void WriteDataRow(this ISheet sheet, int rowIndex,ExportToExcelBaseDto? item)
     {
         IRow dataRow = sheet.CreateRow(rowIndex);
         dataRow.CreateCell(0).SetCellValue(item.Name);
         dataRow.CreateCell(1).SetCellValue(item.Id.ToString());
     }
 
-    internal static void WriteDataRow(ISheet sheet, int rowIndex, ExportEnumToExcelBaseDto? item)
+    internal static void WriteDataRow(this ISheet sheet, int rowIndex, ExportEnumToExcelBaseDto? item)
     {
         IRow dataRow = sheet.CreateRow(rowIndex);
         dataRow.CreateCell(0).SetCellValue(item.Name);

@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.Localization;
+
+public class MasterdataResource;

@@ -1,0 +1,14 @@
+using Melteria.Masterdata.EntityFrameworkCore;
+using Volo.Abp.Modularity;
+
+namespace Melteria.Masterdata;
+
+[DependsOn(typeof(MasterdataApplicationModule), typeof(MasterdataEntityFrameworkCoreModule))]
+public class MasterdataHttpApiHostModule : AbpModule
+{
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        context.Services.AddConventionalControllers(typeof(MasterdataApplicationModule).Assembly);
+        context.Services.AddHeaderAuthentication();
+    }
+}
