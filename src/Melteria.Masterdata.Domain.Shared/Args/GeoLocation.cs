@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.Args.Shared;
+
+public record GeoLocation(double Latitude, double Longitude);
