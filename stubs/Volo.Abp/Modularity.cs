@@ -126,6 +126,7 @@ namespace Microsoft.Extensions.DependencyInjection
                     services1.AddRange(interfaces.Where(i => i.Assembly != typeof(AbpModule).Assembly && !i.IsGenericType));
                 }
                 services1.AddRange(interfaces.Where(i => i.IsGenericType && ConventionalInterfaces.Contains(i.GetGenericTypeDefinition())));
+                services1.AddRange(interfaces.Where(i => !i.IsGenericType && type.Name.EndsWith(i.Name[1..])));
                 if (typeof(IDataSeedContributor).IsAssignableFrom(type))
                 {
                     services1.Add(typeof(IDataSeedContributor));
