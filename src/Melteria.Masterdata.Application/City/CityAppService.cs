@@ -2,12 +2,10 @@ using FluentResults;
 using Melteria.Masterdata.Extensions;
 using Melteria.Masterdata.Localization;
 using Melteria.Masterdata.PagedResultToSelectTwo;
-using Melteria.Shared.ErrorConstants;
 using Melteria.Shared.Common;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;
 using Volo.Abp.Application.Dtos;
-using Melteria.Masterdata.LocalSeeding;
 
 namespace Melteria.Masterdata.City;
 

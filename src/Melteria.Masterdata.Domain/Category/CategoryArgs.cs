@@ -1,24 +1,9 @@
+using Melteria.Masterdata.Args.Shared;
+
 namespace Melteria.Masterdata.Args.Category;
 
-public class CreateCategoryArgs : UpdateCategoryArgs
-{
-    public Guid Id { get; set; }
-}
+public class CreateCategoryArgs : CreateLookupArgs;
 
-public class UpdateCategoryArgs
-{
-    public string Code { get; set; }
-    public string Name { get; set; }
-    public string SecondaryLanguageName { get; set; }
-    public string Description { get; set; }
-    public bool IsActive { get; set; }
-}
+public class UpdateCategoryArgs : UpdateLookupArgs;
 
-public class CategoryCreateFilteredQueryArgs
-{
-    public string Code { get; set; }
-    public string Name { get; set; }
-    public string SecondaryLanguageName { get; set; }
-    public string Description { get; set; }
-    public bool? IsActive { get; set; }
-}
+public class CategoryCreateFilteredQueryArgs : LookupCreateFilteredQueryArgs;

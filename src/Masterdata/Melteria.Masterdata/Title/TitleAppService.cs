@@ -1,5 +1,4 @@
 using FluentResults;
-using Melteria.Core;
 using Melteria.Masterdata.Extensions;
 using Melteria.Masterdata.Localization;
 using Melteria.Masterdata.PagedResultToSelectTwo;

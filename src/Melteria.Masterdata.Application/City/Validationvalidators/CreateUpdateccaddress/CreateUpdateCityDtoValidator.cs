@@ -1,5 +1,4 @@
 using Melteria.Masterdata.Localization;
-using Melteria.Shared.ErrorConstants;
 using FluentValidation;
 using Microsoft.Extensions.Localization;
 

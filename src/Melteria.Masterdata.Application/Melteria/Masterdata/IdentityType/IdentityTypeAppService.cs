@@ -7,7 +7,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;
 using Melteria.Masterdata.Extensions;
 using Melteria.Masterdata.Args.IdentityType;
-using Melteria.Masterdata.Permissions;
 using Melteria.Shared.Common;
 using Melteria.Masterdata.PagedResultToSelectTwo;
 using Volo.Abp.Application.Dtos;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Localization;
 using Melteria.Masterdata.Localization;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.FluentValidation;
-using Volo.Abp.Validation.StringValues;
 
 namespace Melteria.Masterdata.IdentityType
 {

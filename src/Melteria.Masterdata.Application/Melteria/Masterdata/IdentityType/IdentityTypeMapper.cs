@@ -1,5 +1,4 @@
 using Melteria.Masterdata.Args.IdentityType;
-using Melteria.Masterdata.Permissions;
 using Melteria.Masterdata.IdentityType;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;

@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.LocalEventArgs;
+
+public record CityUpdatedLocalEto(Guid CityId, string CityName, Guid? TenantId);

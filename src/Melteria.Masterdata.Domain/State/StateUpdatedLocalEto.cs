@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.LocalEventArgs;
+
+public record StateUpdatedLocalEto(Guid StateId, string StateName, Guid? TenantId);
