@@ -25,9 +25,10 @@ public class HostFixture : WebApplicationFactory<Program>, IAsyncLifetime
     public async Task<JsonElement> SendAsync(HttpMethod method, string url, object? body = null)
     {
         using var response = await CreateClient().SendAsync(new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) });
-        var json = await response.Content.ReadFromJsonAsync<JsonElement>();
-        Assert.True(response.IsSuccessStatusCode, $"{method} {url}: {(int)response.StatusCode} {json}");
-        return json.TryGetProperty("value", out var value) ? value : json;
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{method} {url}: {(int)response.StatusCode} {text}");
+        var json = text.Length == 0 ? default : JsonDocument.Parse(text).RootElement;
+        return json.ValueKind == JsonValueKind.Object && json.TryGetProperty("value", out var value) ? value : json;
     }
 
     public async Task<(int Status, JsonElement Body)> SendRawAsync(HttpMethod method, string url, object? body = null)

@@ -1,4 +1,3 @@
-using AbpExt.BranchAuthority.Abstractions.UsersBranches;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,7 @@
 using FluentResults;
 using Melteria.Masterdata.Args.BodyPart;
-using Melteria.Masterdata.BodyPartType;
 using Melteria.Masterdata.Extensions;
 using Melteria.Masterdata.PagedResultToSelectTwo;
-using Melteria.Masterdata.ReceivedFrom;
 using Melteria.Shared.Common;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;

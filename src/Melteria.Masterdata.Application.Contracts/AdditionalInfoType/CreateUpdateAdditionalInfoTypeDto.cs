@@ -1,0 +1,6 @@
+namespace Melteria.Masterdata.AdditionalInfoType;
+
+public class CreateUpdateAdditionalInfoTypeDto
+{
+    public string Name { get; set; }
+}

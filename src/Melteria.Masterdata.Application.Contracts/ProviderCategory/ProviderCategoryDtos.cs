@@ -1,0 +1,15 @@
+using Melteria.Masterdata.PagedResultToSelectTwo;
+using Melteria.Shared.Common;
+
+namespace Melteria.Masterdata.ProviderCategory;
+
+public record ProviderCategoryDto(Guid Id, string Code, string Name, string SecondaryLanguageName, string Description, bool IsActive);
+
+public class CreateUpdateProviderCategoryDto : CreateUpdateCodeNameDto;
+
+public class ProviderCategoryGetListDto : CodeNameGetListDto;
+
+public interface IProviderCategoryAppService : IResultLookupAppService<ProviderCategoryDto, ProviderCategoryGetListDto, CreateUpdateProviderCategoryDto>
+{
+    Task<ResultDto<List<SelectTwoDto<Guid>>>> GetProviderCategoriesSelectTwoListAsync();
+}

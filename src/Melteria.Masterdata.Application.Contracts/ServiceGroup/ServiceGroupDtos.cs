@@ -1,0 +1,13 @@
+using Melteria.Shared.Common;
+using Volo.Abp.Application.Services;
+
+namespace Melteria.Masterdata.ServiceGroup;
+
+public record ServiceGroupDto(Guid Id, string Code, string Name, string SecondaryLanguageName, string Description, bool IsActive);
+
+public class CreateUpdateServiceGroupDto : CreateUpdateCodeNameDto;
+
+public interface IServiceGroupAppService : IApplicationService
+{
+    Task<ResultDto<ServiceGroupDto>> CreateAsync(CreateUpdateServiceGroupDto input);
+}

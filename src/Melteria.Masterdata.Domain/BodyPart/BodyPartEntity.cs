@@ -1,0 +1,34 @@
+using FluentResults;
+using Melteria.Masterdata.Args;
+using Melteria.Masterdata.Args.BodyPart;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.EventBus.Local;
+using Volo.Abp.MultiTenancy;
+
+namespace Melteria.Masterdata.BodyPart;
+
+public class BodyPartEntity : CodeNameEntity
+{
+    private BodyPartEntity()
+    {
+    }
+
+    private BodyPartEntity(CreateBodyPartArgs args) : base(args.Id, args)
+    {
+    }
+
+    public static BodyPartEntity Create(CreateBodyPartArgs args) => new(args);
+}
+
+public record BodyPartUpdatedLocalEto(Guid? TenantId, Guid BodyPartId, string BodyPartCode, string BodyPartName);
+
+public class BodyPartManager(IRepository<BodyPartEntity, Guid> repository, ILocalEventBus localEventBus, ICurrentTenant currentTenant)
+    : CodeNameManager<BodyPartEntity>(repository)
+{
+    public override async Task<Result<BodyPartEntity>> UpdateAsync(BodyPartEntity bodyPart, CodeNameArgs args)
+    {
+        var result = await base.UpdateAsync(bodyPart, args);
+        await localEventBus.PublishAsync(new BodyPartUpdatedLocalEto(currentTenant.Id, bodyPart.Id, bodyPart.Code, bodyPart.Name));
+        return result;
+    }
+}

@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.LocalEventArgs;
+
+public record ClassificationUpdatedLocalEto(Guid? TenantId, Guid ClassificationId, string ClassificationCode, string ClassificationName);
