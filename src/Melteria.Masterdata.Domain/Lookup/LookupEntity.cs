@@ -3,7 +3,7 @@ using Volo.Abp.Domain.Entities;
 
 namespace Melteria.Masterdata;
 
-public abstract class LookupEntity : AggregateRoot<Guid>
+public abstract class LookupEntity : AggregateRoot<Guid>, IUpdatable<UpdateLookupArgs>
 {
     public string Code { get; private set; }
     public string Name { get; private set; }

@@ -4,7 +4,7 @@ using Volo.Abp.Domain.Repositories;
 
 namespace Melteria.Masterdata;
 
-public abstract class LookupManager<TEntity>(IRepository<TEntity, Guid> repository) : MasterdataManager<TEntity>(repository)
+public abstract class LookupManager<TEntity>(IRepository<TEntity, Guid> repository) : EntityManager<TEntity, UpdateLookupArgs>(repository)
     where TEntity : LookupEntity
 {
     public async Task<Result<IQueryable<TEntity>>> CreateFilteredQuery(LookupCreateFilteredQueryArgs args)
@@ -16,11 +16,5 @@ public abstract class LookupManager<TEntity>(IRepository<TEntity, Guid> reposito
             .WhereIf(!string.IsNullOrWhiteSpace(args.Description), c => c.Description.Contains(args.Description))
             .WhereIf(args.IsActive.HasValue, c => c.IsActive == args.IsActive);
         return Result.Ok(query);
-    }
-
-    public virtual async Task<Result<TEntity>> UpdateAsync(TEntity entity, UpdateLookupArgs args)
-    {
-        entity.Update(args);
-        return Result.Ok(await Repository.UpdateAsync(entity));
     }
 }
