@@ -1,45 +1,14 @@
-using NPOI.XSSF.UserModel;
-
 namespace Melteria.Masterdata.Tests;
 
 [Collection(nameof(HostCollection))]
 public class GeoLookupsTests(HostFixture host)
 {
-    private async Task<string> CreateAsync(string service, object body)
-        => (await host.SendAsync(HttpMethod.Post, $"/api/app/{service}", body)).GetProperty("id").GetString()!;
+    private Task<Guid> CreateAsync(string service, object body) => host.CreateAsync(service, body);
 
     private async Task<string> GetNameAsync(string path, string field)
         => (await host.SendAsync(HttpMethod.Get, $"/api/app/{path}")).GetProperty(field).GetString()!;
 
-    private async Task JobsAsync(string service, string field, string header, Func<string, object> body, string select, string listFilter = "")
-    {
-        var tag = "T" + Guid.NewGuid().ToString("N")[..8];
-        var json = char.ToLowerInvariant(field[0]) + field[1..];
-        var id = await CreateAsync(service, body(tag + "B"));
-        await CreateAsync(service, body(tag + "A"));
-        Assert.Equal(tag + "B", await GetNameAsync($"{service}/{id}", json));
-
-        var page = await host.SendAsync(HttpMethod.Get, $"/api/app/{service}?{listFilter}{field}={tag}&Sorting={field}&SkipCount=1&MaxResultCount=1");
-        Assert.Equal(2, page.GetProperty("totalCount").GetInt32());
-        Assert.Equal(tag + "B", page.GetProperty("items")[0].GetProperty(json).GetString());
-
-        var list = await host.SendAsync(HttpMethod.Get, $"/api/app/{service}/{select}");
-        Assert.Contains(list.EnumerateArray(), i => i.GetProperty("id").GetString() == id && i.GetProperty("text").GetString() == tag + "B");
-
-        await host.SendAsync(HttpMethod.Put, $"/api/app/{service}/{id}", body(tag + "C"));
-        Assert.Equal(tag + "C", await GetNameAsync($"{service}/{id}", json));
-
-        using var export = await host.CreateClient().PostAsJsonAsync($"/api/app/{service}/export", new Dictionary<string, string> { [field] = tag });
-        export.EnsureSuccessStatusCode();
-        var sheet = new XSSFWorkbook(await export.Content.ReadAsStreamAsync()).GetSheetAt(0);
-        Assert.Equal(header, sheet.GetRow(0).GetCell(0).StringCellValue);
-        Assert.Equal(2, sheet.LastRowNum);
-
-        await host.SendAsync(HttpMethod.Delete, $"/api/app/{service}/{id}");
-        Assert.Equal(404, (await host.SendRawAsync(HttpMethod.Get, $"/api/app/{service}/{id}")).Status);
-    }
-
-    private async Task<(string Country, string State, string City, string Region)> CreateChainAsync()
+    private async Task<(Guid Country, Guid State, Guid City, Guid Region)> CreateChainAsync()
     {
         var country = await CreateAsync("country", new { countryName = "Egypt" });
         var state = await CreateAsync("state", new { stateName = "Giza", countryId = country, countryName = "Egypt" });
@@ -50,42 +19,41 @@ public class GeoLookupsTests(HostFixture host)
     }
 
     [Fact]
-    public Task Country_jobs() => JobsAsync("country", "CountryName", "Country Name", n => new { countryName = n }, "countries-select-two-list");
+    public Task Country_jobs() => host.CrudAsync("country", n => new { countryName = n }, "CountryName", selectList: "countries-select-two-list", export: true);
 
     [Fact]
     public async Task State_jobs_within_a_country()
     {
         var country = await CreateAsync("country", new { countryName = "Oman" });
-        await JobsAsync("state", "StateName", "State Name", n => new { stateName = n, countryId = country, countryName = "Oman" },
-            $"states-select-two-list-by-country-id?countryId={country}", $"CountryId={country}&");
+        await host.CrudAsync("state", n => new { stateName = n, countryId = country, countryName = "Oman" }, "StateName",
+            $"CountryId={country}&StateName", $"states-select-two-list-by-country-id?countryId={country}", export: true);
     }
 
     [Fact]
     public async Task City_jobs_within_a_state()
     {
         var (country, state, _, _) = await CreateChainAsync();
-        await JobsAsync("city", "CityName", "City Name", n => new { cityName = n, stateId = state, stateName = "Giza", countryId = country, countryName = "Egypt" },
-            $"cities-select-two-list-by-state-id?stateId={state}", $"StateId={state}&");
+        await host.CrudAsync("city", n => new { cityName = n, stateId = state, stateName = "Giza", countryId = country, countryName = "Egypt" }, "CityName",
+            $"StateId={state}&CityName", $"cities-select-two-list-by-state-id?stateId={state}", export: true);
     }
 
     [Fact]
     public async Task Region_jobs_within_a_city()
     {
         var (country, state, city, _) = await CreateChainAsync();
-        await JobsAsync("region", "RegionName", "Region Name",
-            n => new { regionName = n, cityId = city, cityName = "Dokki", stateId = state, stateName = "Giza", countryId = country, countryName = "Egypt" },
-            $"regions-select-two-list-by-city-id?cityId={city}", $"CityId={city}&");
+        await host.CrudAsync("region", n => new { regionName = n, cityId = city, cityName = "Dokki", stateId = state, stateName = "Giza", countryId = country, countryName = "Egypt" },
+            "RegionName", $"CityId={city}&RegionName", $"regions-select-two-list-by-city-id?cityId={city}", export: true);
     }
 
     [Fact]
-    public Task Title_jobs() => JobsAsync("title", "Name", "Name", n => new { name = n }, "titles-select-two-list");
+    public Task Title_jobs() => host.CrudAsync("title", n => new { name = n }, "Name", selectList: "titles-select-two-list", export: true);
 
     [Theory]
     [InlineData("nationality", "nationalities-select-two-list")]
     [InlineData("identity-type", "identity-types-select-two-list")]
     [InlineData("currency", "currencies-select-two-list")]
     public Task Code_and_name_lookup_jobs(string service, string select)
-        => JobsAsync(service, "Name", "Code", n => new { code = n, name = n, isActive = true }, select);
+        => host.CrudAsync(service, n => new { code = n, name = n, isActive = true }, "Name", selectList: select, export: true);
 
     [Fact]
     public async Task Renaming_a_country_renames_it_on_its_states_cities_and_regions()
@@ -147,12 +115,12 @@ public class GeoLookupsTests(HostFixture host)
     public async Task Default_identity_type_is_the_first_active_one_by_name()
     {
         var tag = Guid.NewGuid().ToString("N")[..8];
-        await CreateAsync("identity-type", new { code = "P", name = "0" + tag, isActive = false });
-        var active = await CreateAsync("identity-type", new { code = "N", name = "1" + tag, isActive = true });
+        await CreateAsync("identity-type", new { code = "P", name = "00000" + tag, isActive = false });
+        var active = await CreateAsync("identity-type", new { code = "N", name = "00001" + tag, isActive = true });
 
         var (_, id) = await host.SendRawAsync(HttpMethod.Get, "/api/app/identity-type/default-identity-type");
 
-        Assert.Equal(active, id.GetString());
+        Assert.Equal(active, id.GetGuid());
     }
 
     [Theory]
@@ -164,11 +132,6 @@ public class GeoLookupsTests(HostFixture host)
     [InlineData("nationality", "The Code of the Nationality is required.")]
     [InlineData("identity-type", "The Code of the IdentityType is required.")]
     [InlineData("currency", "The Code of the Currency is required.")]
-    public async Task Create_with_an_empty_required_field_answers_400_with_the_required_text(string service, string message)
-    {
-        var (status, body) = await host.SendRawAsync(HttpMethod.Post, $"/api/app/{service}", new { });
-
-        Assert.Equal(400, status);
-        Assert.Contains(body.GetProperty("error").GetProperty("validationErrors").EnumerateArray(), e => e.GetProperty("message").GetString() == message);
-    }
+    public Task Create_with_an_empty_required_field_answers_400_with_the_required_text(string service, string message)
+        => host.AssertRequiredAsync(service, message);
 }
