@@ -17,7 +17,7 @@ public abstract class MasterdataManager<TEntity>(IRepository<TEntity, Guid> repo
 
     public async Task<Result<TEntity>> CreateAsync(TEntity entity) => Result.Ok(await repository.InsertAsync(entity));
 
-    public async Task<Result> DeleteAsync(Guid id)
+    public virtual async Task<Result> DeleteAsync(Guid id)
     {
         await repository.DeleteAsync(id);
         return Result.Ok();

@@ -11,3 +11,5 @@ public interface IServiceGroupAppService : IApplicationService
 {
     Task<ResultDto<ServiceGroupDto>> CreateAsync(CreateUpdateServiceGroupDto input);
 }
+
+public class ExportServiceGroupToExcelDto : ExportToExcelBaseDto;

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Melteria.Masterdata.Args.Service;
 using Melteria.Masterdata.BodyPart;
-using Melteria.Shared.Application.Mappers;
 using System.Linq;
 
 namespace Melteria.Masterdata.Service;

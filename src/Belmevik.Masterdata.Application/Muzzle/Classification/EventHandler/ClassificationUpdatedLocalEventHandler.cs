@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Volo.Abp.EventBus;
 using Volo.Abp.Uow;
-using Melteria.Shared.MultiTenancyConstants;
 using Microsoft.Extensions.Logging;
 using Melteria.Masterdata.LocalEventArgs;
 using Melteria.Masterdata.Service;

@@ -1,6 +1,5 @@
 using FluentResults;
 using Melteria.Masterdata.Args.Service;
-using Melteria.Masterdata.ArgumentValidation;
 using Melteria.Masterdata.BodyPart;
 using Melteria.Masterdata.Classification;
 using Melteria.Masterdata.Enums;
@@ -512,6 +511,7 @@ namespace Melteria.Masterdata.Service
                 PortableService = ReadPortableService(row),
                 ExamGender = (GenderEnum)Convert.ToByte(row[_localizer["ExamGenderId"]]),
                 RequireReportedReport = existingService.RequireReportedReport,
+                RequiresTechnician = existingService.RequiresTechnician,
                 ReportLevel = Convert.ToByte(row[_localizer["ServiceTypeId"]]) == 1 ?
                     (existingService.ReportLevel == null ? ReportStatusEnum.Interpreted : existingService.ReportLevel)
                     : null,

@@ -1,0 +1,6 @@
+namespace Melteria.Masterdata.Enums;
+
+public enum ReportStatusEnum : byte
+{
+    Interpreted = 1
+}
