@@ -15,9 +15,9 @@ public abstract class MasterdataManager<TEntity>(IRepository<TEntity, Guid> repo
 
     public async Task<Result<IQueryable<TEntity>>> GetQueryableAsync() => Result.Ok(await repository.GetQueryableAsync());
 
-    public async Task<Result<TEntity>> CreateAsync(TEntity entity) => Result.Ok(await repository.InsertAsync(entity));
+    public virtual async Task<Result<TEntity>> CreateAsync(TEntity entity) => Result.Ok(await repository.InsertAsync(entity));
 
-    public async Task<Result> DeleteAsync(Guid id)
+    public virtual async Task<Result> DeleteAsync(Guid id)
     {
         await repository.DeleteAsync(id);
         return Result.Ok();

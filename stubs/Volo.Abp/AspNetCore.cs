@@ -118,7 +118,7 @@ namespace Volo.Abp.AspNetCore.Mvc
             {
                 return new BindingInfo { BindingSource = BindingSource.FormFile, BinderType = typeof(RemoteStreamContentModelBinder) };
             }
-            if (IsSimple(type) || (type != typeof(string) && type.IsAssignableTo(typeof(System.Collections.IEnumerable)) && IsSimple(GetElementType(type))))
+            if (IsSimple(type) || (type != typeof(string) && !type.IsAssignableTo(typeof(System.Collections.IDictionary)) && type.IsAssignableTo(typeof(System.Collections.IEnumerable)) && IsSimple(GetElementType(type))))
             {
                 return new BindingInfo { BindingSource = BindingSource.Query };
             }

@@ -1,8 +1,4 @@
-using Melteria.Masterdata.Args.BranchWorkingDayTime;
 using Melteria.Masterdata.Args.Room;
-using Melteria.Masterdata.BranchGeneralWorkingTimes.Interfaces;
-using Melteria.Masterdata.BusinessPartners;
-using Melteria.Shared.Abstraction;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,5 @@
 using FluentValidation;
 using Melteria.Masterdata.Localization;
-using Melteria.Masterdata.RoomService;
 using Microsoft.Extensions.Localization;
 
 namespace Melteria.Masterdata.Room;

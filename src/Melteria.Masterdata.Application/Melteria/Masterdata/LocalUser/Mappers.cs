@@ -1,6 +1,4 @@
 using System;
-using Melteria.Masterdata.Args.LocalUser;
-using Melteria.Masterdata.Permissions;
 using Melteria.Masterdata.BodyPart;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;

@@ -359,13 +359,8 @@ public class BranchAppService(
             var currentDate = DateTime.Now;
             var currentDayOfWeek = (byte)currentDate.DayOfWeek;
 
-            // Start both tasks concurrently
-            var branchTask = GetBranchDataAsync(branchId);
-            var roomTask = GetRoomDataAsync(branchId, roomIds);
-
-            await Task.WhenAll(branchTask, roomTask);
-            var branch = await branchTask;
-            var rooms = await roomTask;
+            var branch = await GetBranchDataAsync(branchId);
+            var rooms = await GetRoomDataAsync(branchId, roomIds);
 
             if (branch == null)
                 return Result.Fail<WorkingHoursRangeDto>("Branch not found or inactive").ToResultDto();

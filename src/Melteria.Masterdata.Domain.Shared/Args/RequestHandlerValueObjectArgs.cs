@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.Args.RequestHandlers;
+
+public record RequestHandlerValueObjectArgs(Guid HandlerId, string HandlerName);

@@ -1,0 +1,7 @@
+namespace Melteria.Masterdata.Enums;
+
+public enum LocalUserActionType : byte
+{
+    UserProfile,
+    UPDATE
+}

@@ -1,0 +1,3 @@
+namespace Melteria.Masterdata.LocalEventArgs;
+
+public record RoomUpdatedLocalEto(Guid? TenantId, Guid RoomId);

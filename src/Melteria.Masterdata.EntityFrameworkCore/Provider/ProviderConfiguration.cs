@@ -1,0 +1,5 @@
+using Melteria.Masterdata.Provider;
+
+namespace Melteria.Masterdata.EntityFrameworkCore.Provider;
+
+public class ProviderConfiguration() : TableConfiguration<ProviderEntity>("Providers");
