@@ -15,7 +15,7 @@ public abstract class MasterdataManager<TEntity>(IRepository<TEntity, Guid> repo
 
     public async Task<Result<IQueryable<TEntity>>> GetQueryableAsync() => Result.Ok(await repository.GetQueryableAsync());
 
-    public async Task<Result<TEntity>> CreateAsync(TEntity entity) => Result.Ok(await repository.InsertAsync(entity));
+    public virtual async Task<Result<TEntity>> CreateAsync(TEntity entity) => Result.Ok(await repository.InsertAsync(entity));
 
     public virtual async Task<Result> DeleteAsync(Guid id)
     {

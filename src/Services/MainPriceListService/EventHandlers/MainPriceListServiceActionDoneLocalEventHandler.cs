@@ -1,5 +1,4 @@
 using FluentResults;
-using Melteria.Abp.ObjectMapping.Extensions;
 using Melteria.Masterdata.Enums;
 using Melteria.Masterdata.Localization;
 using Melteria.Masterdata.LocalEventArgs.MainPriceListService;
@@ -12,7 +11,6 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus;
-using Volo.Abp.Threading;
 
 namespace Melteria.Masterdata.MainPriceListService.EventHandlers
 {

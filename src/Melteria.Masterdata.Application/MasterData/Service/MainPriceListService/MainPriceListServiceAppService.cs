@@ -4,7 +4,6 @@ using Melteria.Masterdata.Extensions;
 using Melteria.Masterdata.MainPriceList;
 using Melteria.Masterdata.Localization;
 using Melteria.Masterdata.Service;
-using Melteria.Masterdata.Services.MainPriceListServiceServices.MainPriceListServiceServices;
 using Melteria.Shared.Common;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;

@@ -64,7 +64,7 @@ public static class ExcelHelper
     }
 
     internal static void ApplyErrorConditionalFormattingToColumn(
-        ISheet sheet,
+        this ISheet sheet,
         int rowIndex,      // This is the 0-based index of the row
         int colBIndex,     // This is the 0-based index of the B column
         int colDIndex,     // This is the 0-based index of the D column
