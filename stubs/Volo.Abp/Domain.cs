@@ -1,5 +1,7 @@
 // Stand-in for the ABP Framework (Volo.Abp.Domain.*, Volo.Abp.EntityFrameworkCore, Volo.Abp.Data): entities, repositories over EF Core.
+using System.Globalization;
 using System.Linq.Expressions;
+using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Volo.Abp.Domain.Entities;
@@ -82,6 +84,21 @@ namespace Volo.Abp.Domain.Repositories
 
 namespace Volo.Abp.Data
 {
+    public class ExtraPropertyDictionary : Dictionary<string, object>;
+
+    public interface IHasExtraProperties
+    {
+        ExtraPropertyDictionary ExtraProperties { get; }
+    }
+
+    public static class HasExtraPropertiesExtensions
+    {
+        public static TProperty GetProperty<TProperty>(this IHasExtraProperties source, string name, TProperty defaultValue = default!)
+            => source.ExtraProperties.TryGetValue(name, out var value) && value != null
+                ? value is JsonElement json ? json.Deserialize<TProperty>()! : (TProperty)Convert.ChangeType(value, typeof(TProperty), CultureInfo.InvariantCulture)
+                : defaultValue;
+    }
+
     public class DataSeedContext;
 
     public interface IDataSeedContributor
@@ -249,10 +266,9 @@ namespace Microsoft.Extensions.DependencyInjection
             foreach (var entityType in dbContext.Model.GetEntityTypes().Where(e => !e.IsOwned() && e.FindPrimaryKey()?.Properties.Count == 1))
             {
                 var keyType = entityType.FindPrimaryKey()!.Properties[0].ClrType;
-                var repositoryInterface = typeof(IRepository<,>).MakeGenericType(entityType.ClrType, keyType);
-                if (repositoryInterface.GetGenericArguments()[0].GetInterfaces().Contains(typeof(IEntity<>).MakeGenericType(keyType)))
+                if (entityType.ClrType.GetInterfaces().Contains(typeof(IEntity<>).MakeGenericType(keyType)))
                 {
-                    services.TryAddTransient(repositoryInterface, typeof(EfCoreRepository<,,>).MakeGenericType(typeof(TDbContext), entityType.ClrType, keyType));
+                    services.TryAddTransient(typeof(IRepository<,>).MakeGenericType(entityType.ClrType, keyType), typeof(EfCoreRepository<,,>).MakeGenericType(typeof(TDbContext), entityType.ClrType, keyType));
                 }
             }
 
