@@ -1,6 +1,5 @@
 using Melteria.Masterdata.Args.Provider;
 using Melteria.Masterdata.AdditionalInfo;
-using Melteria.Masterdata.Shared;
 using System.Linq;
 
 namespace Melteria.Masterdata.Provider;
@@ -395,6 +394,8 @@ public static class ProviderMapper
     {
         return new CreateUpdateExtraInputDto()
         {
+            Id = source.Id,
+            IsHidden = source.IsHidden,
             FieldName = source.FieldName,
             FieldType = source.FieldType,
             DDLOptions = source.DDLOptions.Select(x => x.ToCreateUpdateDDLOptionDto()).ToList(),
@@ -405,6 +406,8 @@ public static class ProviderMapper
     {
         return new CreateUpdateDDLOptionDto()
         {
+            Id = source.Id,
+            IsHidden = source.IsHidden,
             OptionId = source.OptionId,
             OptionValue = source.OptionValue,
         };

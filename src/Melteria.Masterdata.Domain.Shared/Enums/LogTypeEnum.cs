@@ -1,0 +1,6 @@
+namespace Melteria.Masterdata.Enums;
+
+public enum LogTypeEnum : byte
+{
+    Provider = 1
+}
