@@ -2,8 +2,8 @@ namespace Melteria.Masterdata;
 
 public class ExportToExcelBaseDto
 {
-    public Guid Id { get; set; }
     public string Name { get; set; }
+    public Guid Id { get; set; }
 }
 
 public class ExportEnumToExcelBaseDto

@@ -93,6 +93,7 @@ namespace Volo.Abp.AspNetCore.Mvc
                 template += "/" + ToKebabCase(methodName);
             }
 
+            template = action.Selectors.Select(s => s.AttributeRouteModel?.Template).FirstOrDefault(t => t != null) ?? template;
             action.Selectors.Clear();
             action.Selectors.Add(new SelectorModel
             {

@@ -5,7 +5,6 @@ using Melteria.Masterdata.Args.CoveragePlanService;
 using Melteria.Masterdata.Args.MainPriceListService;
 using Melteria.Masterdata.CoveragePlanService;
 using Melteria.Masterdata.Localization;
-using Melteria.Masterdata.Shared;
 using Microsoft.Extensions.Localization;
 using Volo.Abp.Application.Services;
 using Melteria.Masterdata.MainPriceListService;
@@ -16,7 +15,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 {
     private async Task<Result<CoveragePlanPriceListData>> GetPriceListDataAsync(Guid coveragePlanId, CreateUpdateCoveragePlanDto input)
     {
-        var priceListEntities = await GetMainPriceListsAsync(input);
+        var priceListEntities = await GetGroupMembersAsync(input);
         var result = new CoveragePlanPriceListData();
         if (!priceListEntities.Any())
         {
@@ -129,6 +128,9 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
             return currentServicesList;
         }
 
+        var priceListIds = currentServicesList.Where(s => s.MainPriceList != null).Select(s => s.MainPriceList.Id).Distinct().ToList();
+        var basePrices = await (await _mainPriceListServiceManager.GetQueryableAsync()).Value.Where(s => priceListIds.Contains(s.MainPriceList.Id))
+            .ToDictionaryAsync(s => (s.MainPriceList.Id, s.Service.Id), s => s.ServicePrice);
         var result = new[] { input.ParentCoveragePlan, input.ComplementaryCoveragePlan, input.LastComplementaryCoveragePlan }
             .Where(plan => plan != null)
             .SelectMany(plan => currentServicesList.Where(s => s.MainPriceList != null && s.MainPriceList.Id == plan.PriceListId)
@@ -157,7 +159,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
                         servicePrice,
                         deposit,
                         patientPercentage
-                    ) = _coveragePlanServiceManager.CalculateServicePrices(service.ServicePrice, service.Deposit, percentage, coveragePercentage, increase, fixedPrice);
+                    ) = _coveragePlanServiceManager.CalculateServicePrices(basePrices.GetValueOrDefault((plan.PriceListId, service.Service.Id), service.ServicePrice), service.Deposit, percentage, coveragePercentage, increase, fixedPrice);
 
                     service.SetPatientPrice(patientPrice);
                     service.SetInsuranceCoveragePrice(coveragePrice);

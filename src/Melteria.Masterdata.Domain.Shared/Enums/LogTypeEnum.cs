@@ -2,5 +2,6 @@ namespace Melteria.Masterdata.Enums;
 
 public enum LogTypeEnum : byte
 {
-    Provider = 1
+    Provider = 1,
+    CoveragePlanService = 2
 }

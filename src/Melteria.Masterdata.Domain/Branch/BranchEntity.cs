@@ -60,6 +60,8 @@ public class BranchEntity : LookupEntity, IUpdatable<UpdateBranchArgs>
 
     public void RemoveBranchWorkingTimes() => WorkingTimes.Clear();
 
+    public void SetDefaultCoverage(BranchDefaultCoverageValueObject defaultCoverage) => DefaultCoverage = defaultCoverage;
+
     private static void Replace<T>(List<T> items, List<T> newItems)
     {
         items.Clear();

@@ -69,4 +69,12 @@ public class BranchManager(IRepository<BranchEntity, Guid> repository, IReposito
 
     public Task<Result> UpdateBranchLocalUserAsync(Guid userId, string userName)
         => UpdateAllAsync(b => b.ResponsiblePersonals.Any(u => u.UserId == userId), b => b.RenameResponsiblePersonal(userId, userName));
+
+    public Task<Result> UpdateBranchDefaultCoveragePlanAsync(Guid coveragePlanId, string code, string name)
+        => UpdateAllAsync(b => b.DefaultCoverage.CoveragePlanId == coveragePlanId,
+            b => b.SetDefaultCoverage(b.DefaultCoverage with { CoveragePlanCode = code, CoveragePlanName = name }));
+
+    public Task<Result> UpdateBranchDefaultCoverageProviderAsync(Guid providerId, string code, string name)
+        => UpdateAllAsync(b => b.DefaultCoverage.ProviderId == providerId,
+            b => b.SetDefaultCoverage(b.DefaultCoverage with { ProviderCode = code, ProviderName = name }));
 }

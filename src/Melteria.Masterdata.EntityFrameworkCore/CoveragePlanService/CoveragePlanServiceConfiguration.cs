@@ -11,5 +11,6 @@ public class CoveragePlanServiceConfiguration : IEntityTypeConfiguration<Coverag
         builder.ToTable("CoveragePlanServices");
         builder.OwnsOne(c => c.CoveragePlan);
         builder.OwnsOne(c => c.Service);
+        builder.OwnsOne(c => c.MainPriceList);
     }
 }

@@ -27,20 +27,12 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 {
     public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>> GetCoveragePlanNamesByServiceIdAsync(Guid providerId, Guid serviceId)
     {
-        IQueryable<CoveragePlanServiceEntity>? query = (await _coveragePlanServiceManager.GetQueryableAsync()).Value
-              .Where(x => x.CoveragePlan.ProviderId == providerId && x.Service.Id == serviceId && x.CoveragePlan != null);
-        List<SelectTwoDto<Guid>> names = await query.Select(x => new SelectTwoDto<Guid>()
-        {
-            Id = x.CoveragePlan.Id,
-            Text = x.CoveragePlan.Name
-        }).Distinct().ToListAsync();
-        PagedResultSelectDto<SelectTwoDto<Guid>> result = new PagedResultSelectDto<SelectTwoDto<Guid>>(names);
-        return result.ToResultDto();
+        return await GetSelectTwoListByProviderAndServiceAsync(providerId, serviceId);
     }
     public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>> GetProviderCoveragePlanNamesForAutoCompleteAsync(Guid providerId, string term)
     {
         IQueryable<CoveragePlanEntity> query = (await _coveragePlanManager.GetQueryableAsync()).Value
-            .Where(cp => cp.InsuranceProvider.Id == providerId && cp.Active
+            .Where(cp => cp.InsuranceProvider.InsuranceProviderId == providerId && cp.Active
                          && (string.IsNullOrEmpty(term) || cp.Name.Contains(term)));
 
         List<SelectTwoDto<Guid>> names = await query.Select(cp => new SelectTwoDto<Guid>()
@@ -169,11 +161,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
                     .ToResultDto();
             }
 
-            var query = (await _coveragePlanManager.GetQueryableAsync()).Value.Where(x=>ids.Contains(x.Id));
-
-            var dtoList = await query.Select(x => CoveragePlanMapper.ToCoveragePlanDocumentView(x)).ToListAsync();
-
-            return dtoList.ToResultDto();
+            return await GetCoveragePlanDocumentListAsync(ids);
         }
         catch (Exception ex)
         {
@@ -206,13 +194,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
     }
     public async Task<ResultDto<PagedResultSelectDto<CoveragePlanValueObjectDto>>> GetCoveragePlanNamesByProviderCategoryIdAsync(Guid providerCategoryId)
     {
-        IQueryable<CoveragePlanEntity>? query = (await _coveragePlanManager.GetQueryableAsync()).Value
-              .Where(x => x.InsuranceProvider.CategoryId == providerCategoryId);
-
-        PagedResultSelectDto<CoveragePlanValueObjectDto> names =
-            await query.GetResultAsSelectListItemDtoAsync(selectListTextProperty: nameof(CoveragePlanEntity.Name));
-
-        return names.ToResultDto();
+        return await GetSelectTwoListByProviderCategoryAsync(providerCategoryId);
     }
 
     private async Task<Result<CreateCoveragePlanArgs>> GetCreateCoveragePlanArgsAsync(CreateCoveragePlanDto input)

@@ -156,7 +156,7 @@ public class MainPriceListServicesUploadedEventHandler : LocalEventHandlerBase<M
             var priceListValueObjectArgs = new CoveragePlanMainPriceListValueObjectArgs
             {
                 Id = priceList.PriceListId, Code = priceList.PriceListCode, Name = priceList.PriceListName, 
-                Percentage = priceList.Percentage, CoveragePercentage = priceList.CoveragePercentage
+                Percentage = priceList.Percentage, CoveragePercentage = priceList.CoveragePercentage, IsIncrease = priceList.IsIncrease
             };
             
             return CoveragePlanServiceEntity.Create(s.ToCreateCoveragePlanServiceArgs(_guidGenerator.Create(), priceListValueObjectArgs, 

@@ -1,4 +1,3 @@
-using Melteria.Abp.ObjectMapping.Extensions;
 using Melteria.Masterdata.CoveragePlanService;
 using Melteria.Masterdata.LocalEventArgs.MainPriceListService;
 using Microsoft.Extensions.Logging;
@@ -8,7 +7,6 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus;
-using Volo.Abp.Threading;
 using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.MainPriceListService.EventHandlers

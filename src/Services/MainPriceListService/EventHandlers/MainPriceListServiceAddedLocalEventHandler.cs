@@ -1,5 +1,4 @@
 using FluentResults;
-using Melteria.Abp.ObjectMapping.Extensions;
 using Melteria.Masterdata.Args.CoveragePlan;
 using Melteria.Masterdata.Args.CoveragePlanService;
 using Melteria.Masterdata.CoveragePlan;
@@ -15,7 +14,6 @@ using Volo.Abp;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus;
 using Volo.Abp.Guids;
-using Volo.Abp.Threading;
 using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.MainPriceListService.EventHandlers
@@ -146,7 +144,8 @@ namespace Melteria.Masterdata.MainPriceListService.EventHandlers
                 Code = mainPriceList.PriceListCode,
                 Name = mainPriceList.PriceListName,
                 Percentage = mainPriceList.Percentage,
-                CoveragePercentage = mainPriceList.CoveragePercentage
+                CoveragePercentage = mainPriceList.CoveragePercentage,
+                IsIncrease = mainPriceList.IsIncrease
             };
         }
 

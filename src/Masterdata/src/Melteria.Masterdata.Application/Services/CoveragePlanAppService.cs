@@ -2,17 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using FluentResults;
-using Melteria.Shared.Application;
-using Melteria.Masterdata.Application.Contracts;
 using System;
 using Melteria.Masterdata.Provider;
-using Melteria.Masterdata.PriceList;
 using Melteria.Masterdata.MainPriceList;
-using Melteria.Masterdata.Shared;
-using Melteria.Masterdata.Application.Contracts.PackageItem.Dtos;
 using Microsoft.EntityFrameworkCore;
 using Melteria.Shared.Common;
-using Melteria.Masterdata.Domain.Shared;
 using Melteria.Masterdata.PagedResultToSelectTwo;
 
 namespace Melteria.Masterdata.CoveragePlan
@@ -45,7 +39,7 @@ namespace Melteria.Masterdata.CoveragePlan
                 {
                     var plan = priceApprovalPlans.FirstOrDefault(p => p.Id == x.CoveragePlanId);
                     x.EnforcePriceApproval = plan?.EnforcePriceApproval ?? false;
-                    x.PriceApprovalTemplate = plan?.PriceApprovalTemplate;
+                    x.PriceApprovalTemplate = plan?.PriceApprovalTemplate?.ToCoveragePlanPriceApprovalTemplateDto();
                     return x;
                 }).ToList();
             }
@@ -71,28 +65,20 @@ namespace Melteria.Masterdata.CoveragePlan
                 var queryableResult = await _coveragePlanManager.GetQueryableAsync();
 
                 if (queryableResult.IsFailed)
-                    return PagedResult.Create<SelectTwoDto<Guid>>()
-                        .WriteLog(PhrasesVm.Phrase(Localizer, OPIMasterdataResource.SpeichernNichtMoeglich), queryableResult.Errors)
-                        .SetNewFail(PhrasesVm.Phrase(Localizer, OPIMasterdataResource.SpeichernNichtMoeglich),
-                            Localizer[ResourceMessages.InternalServerErrorCode], Localizer[ResourceMessages.InternalServerErrorMessage]).ToResultDto();
+                    return Result.Fail<PagedResultSelectDto<SelectTwoDto<Guid>>>(queryableResult.Errors).ToResultDto();
 
-                var query = queryableResult.Value.Where(p => p.IsActive && p.Providers.Select(x => x.ProviderId).Contains(providerId) && 
-                        (p.AssignmentMode == AssignmentMode.ZusatzAnbieter || p.AssignmentMode == AssignmentMode.StandardAnbieter) &&
-                        p.ArtNrType == ArtNrType.MainPriceList && p.OnKisType == OnKisType.Kis)
+                var query = queryableResult.Value.Where(p => p.Active && p.InsuranceProvider.InsuranceProviderId == providerId)
                     .OrderBy(p => p.Name)
                     .Select(u => new SelectTwoDto<Guid>
                     {
                         Id = u.Id,
-                        Name = u.Name
+                        Text = u.Name
                     });
 
                 if (!string.IsNullOrWhiteSpace(term))
-                    query = query.Where(x => x.Name.Contains(term));
+                    query = query.Where(x => x.Text.Contains(term));
 
-                var data = await PagedResult.Create<SelectTwoDto<Guid>>()
-                    .WriteLog(PhrasesVm.Phrase(Localizer, OPIMasterdataResource.LadenNichtMoeglich))
-                    .SetSource(query)
-                    .BuildAsync();
+                var data = new PagedResultSelectDto<SelectTwoDto<Guid>>(await query.ToListAsync());
 
                 return data.ToResultDto();
             }

@@ -130,6 +130,7 @@ public class CoveragePlanServiceAppService(
 
         return Result.Ok(result).ToResultDto();
     }
+    [Microsoft.AspNetCore.Mvc.Route("api/app/coverage-plan-service/all")]
     public async Task<ResultDto<List<CoveragePlanServiceDto>>> GetAllAsync(CoveragePlanServiceGetListDto input)
         => Result.Ok(
                 (await _coveragePlanServiceManager.CreateFilteredQuery(

@@ -1,6 +1,5 @@
 using Melteria.Masterdata.CoveragePlanService;
 using Melteria.Masterdata.LocalEventArgs.CoveragePlan;
-using Melteria.Shared.Constants;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Melteria.Masterdata.Branch;
 using Melteria.Masterdata.CoveragePlanService;
 using Melteria.Masterdata.LocalEventArgs.CoveragePlan;
-using Melteria.Shared.Constants;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

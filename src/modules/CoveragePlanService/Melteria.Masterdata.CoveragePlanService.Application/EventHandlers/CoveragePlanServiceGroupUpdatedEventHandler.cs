@@ -1,7 +1,6 @@
 using Melteria.Masterdata.CoveragePlan;
 using Melteria.Masterdata.LocalEventArgs.CoveragePlanService;
 using Melteria.Masterdata.MainPriceListService;
-using Melteria.Masterdata.Shared;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Volo.Abp.Timing;
 using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.MainPriceList.EventHandler;

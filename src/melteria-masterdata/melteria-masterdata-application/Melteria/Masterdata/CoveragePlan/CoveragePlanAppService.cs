@@ -1,16 +1,5 @@
 using FluentResults;
-using Melteria.Core.Extensions;
-using Melteria.Masterdata.Base.LocationData;
-using Melteria.Masterdata.Base.Workshift;
-using Melteria.Masterdata.Din105.MedicalContractList;
-using Melteria.Masterdata.EntryLog;
-using Melteria.Masterdata.Excels;
-using Melteria.Masterdata.ICDL.ICD;
 using Melteria.Masterdata.PagedResultToSelectTwo;
-using Melteria.Masterdata.Permissions;
-using Melteria.Masterdata.PriceListTreatment;
-using Melteria.Masterdata.SelectableFilterOptions;
-using Melteria.Shared.Application;
 using Melteria.Shared.Common;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
@@ -21,10 +10,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
-using Volo.Abp.Auditing;
 using Volo.Abp.Authorization.Permissions;
-using Volo.Abp.BlobStoring;
-using Volo.Abp.ObjectMapping;
 
 namespace Melteria.Masterdata.CoveragePlan
 {
