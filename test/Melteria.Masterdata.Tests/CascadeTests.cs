@@ -1,0 +1,128 @@
+using Melteria.Masterdata.AdditionalInfoType;
+using Microsoft.Extensions.DependencyInjection;
+using NPOI.XSSF.UserModel;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Uow;
+
+namespace Melteria.Masterdata.Tests;
+
+[Collection(nameof(HostCollection))]
+public class CascadeTests(HostFixture host)
+{
+    private const string PriceListApi = "/api/app/main-price-list-service";
+
+    private Task<JsonElement> PlanAsync(Guid plan) => host.SendAsync(HttpMethod.Get, $"/api/app/coverage-plan/{plan}");
+
+    private async Task<Guid> LockedPlanOnSameListsAsync(PlanSetup s)
+    {
+        var body = CoveragePlanJobs.PlanBody(s, $"Locked {s.Prefix}");
+        body["lockSynchronization"] = true;
+        return await host.CreateAsync("coverage-plan", body);
+    }
+
+    private async Task<Guid> PriceListServiceIdAsync(Guid priceList, Guid service)
+        => (await host.SendAsync(HttpMethod.Get, $"{PriceListApi}?MainPriceListId={priceList}&ServiceId={service}")).GetProperty("items")[0].GetProperty("id").GetGuid();
+
+    private async Task<JsonElement> UpdateProviderAsync(Guid provider, Action<JsonElement, Dictionary<string, object>> change)
+    {
+        var current = await host.SendAsync(HttpMethod.Get, $"/api/app/provider/{provider}/provider-for-update");
+        var body = current.EnumerateObject().ToDictionary(p => p.Name, p => (object)p.Value);
+        change(current, body);
+        return await host.SendAsync(HttpMethod.Put, $"/api/app/provider/{provider}", body);
+    }
+
+    [Fact]
+    public async Task Renaming_a_currency_a_provider_a_price_list_or_a_plan_reaches_the_plans_and_branches_that_hold_them()
+    {
+        var s = await host.CreatePlanAsync();
+        var branch = await host.CreateAsync("branch", new { code = $"D{s.Prefix}", name = s.Prefix, isActive = true, latitude = 30, longitude = 31, pacsRouterAEtitle = "AE",
+            defaultProviderId = s.Provider, defaultCoveragePlanId = s.Plan });
+
+        await host.SendAsync(HttpMethod.Put, $"/api/app/currency/{s.Currency}", new { code = s.Prefix, name = "Euro", isActive = true });
+        await UpdateProviderAsync(s.Provider, (_, body) => body["name"] = "Renamed provider");
+        await host.SendAsync(HttpMethod.Put, $"/api/app/main-price-list/{s.Parent}", new { code = "RP", name = "Renamed list", activeStatus = true });
+        await host.SendAsync(HttpMethod.Put, $"/api/app/coverage-plan/{s.Plan}", CoveragePlanJobs.PlanBody(s, "Renamed plan"));
+
+        var plan = await PlanAsync(s.Plan);
+        Assert.Equal(("Euro", "Renamed provider", "Renamed list"), (plan.GetProperty("currency").GetProperty("name").GetString(),
+            plan.GetProperty("insuranceProvider").GetProperty("name").GetString(), plan.GetProperty("parentCoveragePlan").GetProperty("priceListName").GetString()));
+        var coverage = (await host.SendAsync(HttpMethod.Get, $"/api/app/branch/{branch}")).GetProperty("defaultCoverage");
+        Assert.Equal(("Renamed provider", "Renamed plan"), (coverage.GetProperty("providerName").GetString(), coverage.GetProperty("coveragePlanName").GetString()));
+    }
+
+    [Fact]
+    public async Task A_providers_required_documents_reach_its_plans_that_inherit_them()
+    {
+        var s = await host.CreatePlanAsync(body => body["inheritProviderRequiredDocument"] = true);
+        var other = await host.CreateAsync("coverage-plan", CoveragePlanJobs.PlanBody(s, $"Own documents {s.Prefix}"));
+        var typeId = Guid.NewGuid();
+        using (var unitOfWork = host.Services.GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true))
+        {
+            await host.Services.GetRequiredService<IRepository<AdditionalInfoTypeEntity, Guid>>().InsertAsync(AdditionalInfoTypeEntity.Create(typeId, "Tax Number"));
+            await unitOfWork.CompleteAsync();
+        }
+
+        await UpdateProviderAsync(s.Provider, (_, body) =>
+        {
+            body["suspendJobOrder"] = true;
+            body["documents"] = new[] { new { text = "Referral", required = true, document = "referral.pdf" } };
+            body["additionalInfo"] = new[] { new { additionalInfoTypeId = typeId, additionalInfoValue = "1" } };
+        });
+
+        var plan = await PlanAsync(s.Plan);
+        Assert.True(plan.GetProperty("suspendJobOrder").GetBoolean());
+        Assert.Equal(["approval.docx", "Referral"], plan.GetProperty("documents").EnumerateArray().Select(d => d.GetProperty("text").GetString()).Order());
+        Assert.Equal(["approval.docx", "Card"], (await PlanAsync(other)).GetProperty("documents").EnumerateArray().Select(d => d.GetProperty("text").GetString()).Order());
+    }
+
+    [Fact]
+    public async Task Deleting_a_provider_deletes_its_plans_and_their_services()
+    {
+        var s = await host.CreatePlanAsync();
+
+        await host.SendAsync(HttpMethod.Delete, $"/api/app/provider/{s.Provider}");
+
+        Assert.Equal(404, (await host.SendRawAsync(HttpMethod.Get, $"/api/app/coverage-plan/{s.Plan}")).Status);
+        Assert.Empty(await host.PlanServicesAsync(s.Plan));
+    }
+
+    [Fact]
+    public async Task Price_list_service_changes_reach_the_unlocked_plans_built_on_the_list()
+    {
+        var s = await host.CreatePlanAsync();
+        var locked = await LockedPlanOnSameListsAsync(s);
+        var extra = await host.CreateServiceAsync(s.Prefix, "D", s.Group);
+
+        await host.AddToListAsync(s.Parent, extra, 100);
+        await host.SendAsync(HttpMethod.Put, $"{PriceListApi}/{await PriceListServiceIdAsync(s.Parent, s.Services[0])}?newPrice=200&newDeposit=5&newReferencePrice=200");
+        await host.SendAsync(HttpMethod.Delete, $"{PriceListApi}/{await PriceListServiceIdAsync(s.Complementary, s.Services[2])}");
+        await host.SendAsync(HttpMethod.Post, $"{PriceListApi}/{s.Parent}/raise-main-price-list-services-price?raisePercentage=10");
+        await host.SendAsync(HttpMethod.Post, $"{PriceListApi}/{s.Parent}/discount-main-price-list-services-price?discountPercentage=50");
+
+        Assert.Equal([($"A {s.Prefix}", 121m, 96.8m, 24.2m), ($"B {s.Prefix}", 121m, 96.8m, 24.2m), ($"D {s.Prefix}", 60.5m, 48.4m, 12.1m)], await host.PlanServicesAsync(s.Plan));
+        Assert.Equal([110m, 220m, 320m], (await host.PlanServicesAsync(locked)).Select(r => r.Price));
+        Assert.Equal(["Services added", "Service added", "Service updated", "Service removed", "Services updated", "Services updated"], await host.PlanLogAsync(s.Plan));
+    }
+
+    [Fact]
+    public async Task Uploading_a_price_list_rebuilds_the_unlocked_plans_built_on_it()
+    {
+        var s = await host.CreatePlanAsync();
+        var locked = await LockedPlanOnSameListsAsync(s);
+        using var response = await host.CreateClient().PostAsJsonAsync($"{PriceListApi}/export", new { mainPriceListId = s.Parent });
+        var workbook = new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
+        var sheet = workbook.GetSheetAt(0);
+        Enumerable.Range(1, 2).Select(sheet.GetRow).Single(r => r.GetCell(1).StringCellValue == $"A {s.Prefix}").GetCell(2).SetCellValue(150);
+        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
+        using var stream = new MemoryStream();
+        workbook.Write(stream, true);
+
+        using var upload = await host.CreateClient().PostAsync($"{PriceListApi}/upload",
+            new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } });
+
+        upload.EnsureSuccessStatusCode();
+        Assert.Equal([165m, 220m, 320m], (await host.PlanServicesAsync(s.Plan)).Select(r => r.Price));
+        Assert.Equal([110m, 220m, 320m], (await host.PlanServicesAsync(locked)).Select(r => r.Price));
+        Assert.Equal(["Services removed", "Services added"], (await host.PlanLogAsync(s.Plan))[^2..]);
+    }
+}
