@@ -25,6 +25,22 @@ public abstract class MasterdataManager<TEntity>(IRepository<TEntity, Guid> repo
 
     protected async Task<Result<List<TEntity>>> GetAllAsync(Expression<Func<TEntity, bool>> predicate) => Result.Ok(await repository.GetListAsync(predicate));
 
+    protected async Task<Result> UpsertAllAsync(IEnumerable<TEntity> entities)
+    {
+        foreach (var entity in entities)
+        {
+            if (await repository.FindAsync(entity.Id) == null)
+            {
+                await repository.InsertAsync(entity);
+            }
+            else
+            {
+                await repository.UpdateAsync(entity);
+            }
+        }
+        return Result.Ok();
+    }
+
     protected async Task<Result> UpdateAllAsync(Expression<Func<TEntity, bool>> predicate, Action<TEntity> update)
     {
         foreach (var entity in await repository.GetListAsync(predicate))

@@ -51,19 +51,11 @@ namespace Volo.Abp.DependencyInjection
 
     public class AbpLazyServiceProvider(IServiceProvider serviceProvider) : IAbpLazyServiceProvider
     {
-        private readonly Dictionary<Type, object> _cache = new();
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<Type, object> _cache = new();
 
         public T LazyGetRequiredService<T>() => (T)LazyGetRequiredService(typeof(T));
 
-        public object LazyGetRequiredService(Type serviceType)
-        {
-            if (!_cache.TryGetValue(serviceType, out var service))
-            {
-                service = serviceProvider.GetRequiredService(serviceType);
-                _cache[serviceType] = service;
-            }
-            return service;
-        }
+        public object LazyGetRequiredService(Type serviceType) => _cache.GetOrAdd(serviceType, serviceProvider.GetRequiredService);
     }
 }
 

@@ -50,21 +50,7 @@ public class ServiceManager(IRepository<ServiceEntity, Guid> repository, ILocalE
         return result;
     }
 
-    public async Task<Result> UpdateManyServicesAsync(List<ServiceEntity> services)
-    {
-        foreach (var service in services)
-        {
-            if (await Repository.FindAsync(service.Id) == null)
-            {
-                await Repository.InsertAsync(service);
-            }
-            else
-            {
-                await Repository.UpdateAsync(service);
-            }
-        }
-        return Result.Ok();
-    }
+    public Task<Result> UpdateManyServicesAsync(List<ServiceEntity> services) => UpsertAllAsync(services);
 
     public Task<Result> UpdateServiceBodyPartAsync(Guid bodyPartId, string bodyPartCode, string bodyPartName)
         => UpdateAllAsync(s => s.BodyParts.Any(b => b.BodyPartId == bodyPartId), s => s.SetBodyPart(bodyPartId, bodyPartCode, bodyPartName));

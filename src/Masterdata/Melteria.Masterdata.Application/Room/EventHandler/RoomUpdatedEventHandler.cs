@@ -2,8 +2,6 @@ using Melteria.Masterdata.Args.Modality;
 using Melteria.Masterdata.LocalEventArgs;
 using Melteria.Masterdata.Modality;
 using Melteria.Masterdata.Room.EventHandler;
-using Melteria.Shared.Abstraction;
-using Melteria.Shared.Domain.Events;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

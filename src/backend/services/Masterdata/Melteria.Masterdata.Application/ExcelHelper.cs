@@ -64,16 +64,16 @@ public static class ExcelHelper
     }
 
     internal static void ApplyErrorConditionalFormattingToColumn(
-        ISheet sheet,
+        this ISheet sheet,
         int rowIndex,      // This is the 0-based index of the row
-        int colBIndex,     // This is the 0-based index of the B column
-        int colDIndex,     // This is the 0-based index of the D column
+        int sourceCol,     // This is the 0-based index of the B column
+        int targetCol,     // This is the 0-based index of the D column
         ICellStyle errorStyle)
     {
         ISheetConditionalFormatting sheetCF = sheet.SheetConditionalFormatting;
 
         // Reference the D column cell in the current row
-        string formulaString = "ISERROR(" + GetCellReference(rowIndex, colDIndex) + ")";
+        string formulaString = "ISERROR(" + GetCellReference(rowIndex, targetCol) + ")";
 
         IConditionalFormattingRule rule = sheetCF.CreateConditionalFormattingRule(formulaString);
 
@@ -98,7 +98,7 @@ public static class ExcelHelper
         borderFormatting.TopBorderColor = IndexedColors.Red.Index;
 
         CellRangeAddress[] regions = {
-        new CellRangeAddress(rowIndex, rowIndex, colBIndex, colBIndex)
+        new CellRangeAddress(rowIndex, rowIndex, sourceCol, sourceCol)
     };
 
         sheetCF.AddConditionalFormatting(regions, rule);
