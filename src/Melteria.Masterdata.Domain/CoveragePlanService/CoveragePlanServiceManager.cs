@@ -88,14 +88,8 @@ public class CoveragePlanServiceManager(IRepository<CoveragePlanServiceEntity, G
             await BulkDeleteAsync(current.Where(s => !s.LockSynchronization).ToList(), [coveragePlanId]);
             return await BulkInsertAsync(entities.Where(s => !locked.Contains(s.Service.Id)).ToList(), [coveragePlanId]);
         }
-        foreach (var entity in entities)
-        {
-            if (await Repository.FindAsync(entity.Id) == null)
-            {
-                await Repository.InsertAsync(entity);
-            }
-        }
-        return await BulkUpdateAsync(entities, [coveragePlanId]);
+        await UpsertAllAsync(entities);
+        return await PublishAsync([coveragePlanId], CoveragePlanLogActionEnum.UpdateServices);
     }
 
     public async Task<Result> BulkInsertAsync(List<CoveragePlanServiceEntity> entities, List<Guid> coveragePlanIds)
