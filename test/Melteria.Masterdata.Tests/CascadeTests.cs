@@ -2,7 +2,6 @@ using Melteria.Masterdata.AdditionalInfoType;
 using Microsoft.Extensions.DependencyInjection;
 using NPOI.XSSF.UserModel;
 using Volo.Abp.Domain.Repositories;
-using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.Tests;
 
@@ -31,14 +30,19 @@ public class CascadeTests(HostFixture host)
         return await host.SendAsync(HttpMethod.Put, $"/api/app/provider/{provider}", body);
     }
 
+    private Task UpdateServiceAsync(PlanSetup s, string name, Guid group)
+        => host.SendAsync(HttpMethod.Put, $"/api/app/service-service/{s.Services[0]}", new { code = $"A{s.Prefix}", hisCode = $"HA{s.Prefix}", name, isActive = true, serviceType = 1, serviceGroupId = group });
+
     [Fact]
-    public async Task Renaming_a_currency_a_provider_a_price_list_or_a_plan_reaches_the_plans_and_branches_that_hold_them()
+    public async Task Renaming_a_currency_a_branch_a_provider_a_price_list_or_a_plan_reaches_the_plans_and_branches_that_hold_them()
     {
         var s = await host.CreatePlanAsync();
         var branch = await host.CreateAsync("branch", new { code = $"D{s.Prefix}", name = s.Prefix, isActive = true, latitude = 30, longitude = 31, pacsRouterAEtitle = "AE",
             defaultProviderId = s.Provider, defaultCoveragePlanId = s.Plan });
+        var room = await host.CreateAsync("room", ModalityJobs.RoomBody($"{s.Prefix} Room", s.Branches[0]));
 
         await host.SendAsync(HttpMethod.Put, $"/api/app/currency/{s.Currency}", new { code = s.Prefix, name = "Euro", isActive = true });
+        await host.SendAsync(HttpMethod.Put, $"/api/app/branch/{s.Branches[0]}", BranchTests.BranchBody($"{s.Prefix} Renamed", BranchTests.AllDays("08:00", "20:00")));
         await UpdateProviderAsync(s.Provider, (_, body) => body["name"] = "Renamed provider");
         await host.SendAsync(HttpMethod.Put, $"/api/app/main-price-list/{s.Parent}", new { code = "RP", name = "Renamed list", activeStatus = true });
         await host.SendAsync(HttpMethod.Put, $"/api/app/coverage-plan/{s.Plan}", CoveragePlanJobs.PlanBody(s, "Renamed plan"));
@@ -46,6 +50,8 @@ public class CascadeTests(HostFixture host)
         var plan = await PlanAsync(s.Plan);
         Assert.Equal(("Euro", "Renamed provider", "Renamed list"), (plan.GetProperty("currency").GetProperty("name").GetString(),
             plan.GetProperty("insuranceProvider").GetProperty("name").GetString(), plan.GetProperty("parentCoveragePlan").GetProperty("priceListName").GetString()));
+        Assert.Contains(plan.GetProperty("allowedBranches").EnumerateArray(), b => b.GetProperty("branchName").GetString() == $"{s.Prefix} Renamed");
+        Assert.Equal($"{s.Prefix} Renamed", (await host.SendAsync(HttpMethod.Get, $"/api/app/room/{room}")).GetProperty("branch").GetProperty("branchName").GetString());
         var coverage = (await host.SendAsync(HttpMethod.Get, $"/api/app/branch/{branch}")).GetProperty("defaultCoverage");
         Assert.Equal(("Renamed provider", "Renamed plan"), (coverage.GetProperty("providerName").GetString(), coverage.GetProperty("coveragePlanName").GetString()));
     }
@@ -55,12 +61,8 @@ public class CascadeTests(HostFixture host)
     {
         var s = await host.CreatePlanAsync(body => body["inheritProviderRequiredDocument"] = true);
         var other = await host.CreateAsync("coverage-plan", CoveragePlanJobs.PlanBody(s, $"Own documents {s.Prefix}"));
-        var typeId = Guid.NewGuid();
-        using (var unitOfWork = host.Services.GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true))
-        {
-            await host.Services.GetRequiredService<IRepository<AdditionalInfoTypeEntity, Guid>>().InsertAsync(AdditionalInfoTypeEntity.Create(typeId, "Tax Number"));
-            await unitOfWork.CompleteAsync();
-        }
+        var typeId = await host.InUnitOfWorkAsync(async services =>
+            (await services.GetRequiredService<IRepository<AdditionalInfoTypeEntity, Guid>>().InsertAsync(AdditionalInfoTypeEntity.Create(Guid.NewGuid(), "Tax Number"))).Id);
 
         await UpdateProviderAsync(s.Provider, (_, body) =>
         {
@@ -124,5 +126,35 @@ public class CascadeTests(HostFixture host)
         Assert.Equal([165m, 220m, 320m], (await host.PlanServicesAsync(s.Plan)).Select(r => r.Price));
         Assert.Equal([110m, 220m, 320m], (await host.PlanServicesAsync(locked)).Select(r => r.Price));
         Assert.Equal(["Services removed", "Services added"], (await host.PlanLogAsync(s.Plan))[^2..]);
+    }
+
+    [Fact]
+    public async Task Updating_a_service_renames_it_on_its_modality_services_price_list_services_and_plan_services()
+    {
+        var s = await host.CreatePlanAsync();
+        var place = await host.CreatePlaceAsync();
+        var modalityService = await host.CreateAsync("modality-service", new { modalityId = await host.CreateModalityAsync(place, "M"), serviceId = s.Services[0], active = true, timeConsumed = 15 });
+
+        await UpdateServiceAsync(s, $"Renamed {s.Prefix}", s.Group);
+
+        Assert.Equal($"Renamed {s.Prefix}", (await host.SendAsync(HttpMethod.Get, $"/api/app/modality-service/{modalityService}")).GetProperty("serviceName").GetString());
+        Assert.Equal($"Renamed {s.Prefix}", (await host.SendAsync(HttpMethod.Get, $"{PriceListApi}/{await PriceListServiceIdAsync(s.Parent, s.Services[0])}")).GetProperty("serviceName").GetString());
+        Assert.Equal(($"Renamed {s.Prefix}", 110m), ((await host.PlanServicesAsync(s.Plan))[^1].Name, (await host.PlanServicesAsync(s.Plan))[^1].Price));
+        Assert.Contains(host.Logs, l => l.Contains("ServiceChangedDistributedEto") && l.Contains(s.Services[0].ToString()));
+    }
+
+    [Fact]
+    public async Task Moving_a_service_to_another_group_reprices_its_plan_services_by_that_groups_terms()
+    {
+        var s = await host.CreatePlanAsync();
+        var group = await host.CreateAsync("service-group", new { code = $"G{s.Prefix}", name = $"G{s.Prefix}", isActive = true });
+        var body = CoveragePlanJobs.PlanBody(s, $"Plan {s.Prefix}");
+        body["parentCoveragePlan"] = CoveragePlanJobs.PriceList(s.Parent, true, 80, 10, [new { serviceGroupId = group, isIncrease = true, coveragePercentage = 100, percentage = 50, fixedPrice = 0 }]);
+        await host.SendAsync(HttpMethod.Put, $"/api/app/coverage-plan/{s.Plan}", body);
+
+        await UpdateServiceAsync(s, $"A {s.Prefix}", group);
+
+        Assert.Equal([($"A {s.Prefix}", 150m, 150m, 0m), ($"B {s.Prefix}", 220m, 176m, 44m), ($"C {s.Prefix}", 320m, 160m, 160m)], await host.PlanServicesAsync(s.Plan));
+        Assert.Equal("Services updated", (await host.PlanLogAsync(s.Plan))[^1]);
     }
 }

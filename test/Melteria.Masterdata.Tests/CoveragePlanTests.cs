@@ -6,8 +6,6 @@ public record PlanSetup(string Prefix, Guid Plan, Guid Provider, Guid Currency, 
 
 public static class CoveragePlanJobs
 {
-    public static string Unique() => Guid.NewGuid().ToString("N")[..8];
-
     public static Task<Guid> CreateServiceAsync(this HostFixture host, string prefix, string code, Guid group)
         => host.CreateAsync("service-service", new { code = $"{code}{prefix}", hisCode = $"H{code}{prefix}", name = $"{code} {prefix}", isActive = true, serviceType = 1, serviceGroupId = group });
 
@@ -34,8 +32,7 @@ public static class CoveragePlanJobs
 
     public static async Task<PlanSetup> CreatePlanAsync(this HostFixture host, Action<Dictionary<string, object>> change = null)
     {
-        var prefix = Unique();
-        var branch = new { code = prefix, name = prefix, isActive = true, latitude = 30, longitude = 31, pacsRouterAEtitle = "AE" };
+        var prefix = ModalityJobs.Unique();
         var group = await host.CreateAsync("service-group", new { code = prefix, name = prefix, isActive = true });
         var services = new[] { await host.CreateServiceAsync(prefix, "A", group), await host.CreateServiceAsync(prefix, "B", group), await host.CreateServiceAsync(prefix, "C", group) };
         var parent = await host.CreateAsync("main-price-list", new { code = $"P{prefix}", name = $"Parent {prefix}", activeStatus = true });
@@ -46,7 +43,9 @@ public static class CoveragePlanJobs
         await host.AddToListAsync(complementary, services[2], 400);
         var setup = new PlanSetup(prefix, Guid.Empty, await host.CreateAsync("provider", ProviderBody($"Provider {prefix}")),
             await host.CreateAsync("currency", new { code = prefix, name = $"Pound {prefix}", isActive = true }),
-            [await host.CreateAsync("branch", branch), await host.CreateAsync("branch", branch with { code = $"2{prefix}" })], group, services, parent, complementary);
+            [await host.CreateAsync("branch", BranchTests.BranchBody($"{prefix} 1", BranchTests.AllDays("08:00", "20:00"))),
+                await host.CreateAsync("branch", BranchTests.BranchBody($"{prefix} 2"))],
+            group, services, parent, complementary);
         var body = PlanBody(setup, $"Plan {prefix}");
         change?.Invoke(body);
         return setup with { Plan = await host.CreateAsync("coverage-plan", body) };
@@ -71,12 +70,7 @@ public class CoveragePlanTests(HostFixture host)
 
     private static IEnumerable<Guid> Ids(JsonElement items) => items.EnumerateArray().Select(i => i.GetProperty("id").GetGuid());
 
-    private async Task<XSSFWorkbook> ExportAsync(Guid plan)
-    {
-        using var response = await host.CreateClient().PostAsync($"{Api}/{plan}/export-coverage-plan", null);
-        response.EnsureSuccessStatusCode();
-        return new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
-    }
+    private Task<XSSFWorkbook> ExportAsync(Guid plan) => host.ExportAsync($"{Api}/{plan}/export-coverage-plan");
 
     private async Task<(int Status, JsonElement Body)> UploadAsync(XSSFWorkbook workbook)
     {

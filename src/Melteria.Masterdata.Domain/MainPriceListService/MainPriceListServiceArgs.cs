@@ -29,6 +29,8 @@ public class CreateServiceValueObjectArgs
     public bool RequireLTRT { get; set; }
 }
 
+public class UpdateServiceValueObjectArgs : CreateServiceValueObjectArgs;
+
 public class CreateMainPriceListServiceArgs
 {
     public Guid Id { get; set; }

@@ -18,19 +18,23 @@ public class MainPriceListServiceEntity : AggregateRoot<Guid>
 
     public static MainPriceListServiceEntity Create(CreateMainPriceListServiceArgs args)
     {
-        var (priceList, service) = (args.MainPriceList, args.Service);
-        return new()
+        var priceList = args.MainPriceList;
+        var entity = new MainPriceListServiceEntity
         {
             Id = args.Id,
             MainPriceList = new(priceList.Id, priceList.Code, priceList.Name, priceList.ActiveStatus),
-            Service = new(service.Id, service.Code, service.HISCode, service.Name, service.SecondaryLanguageName, service.ServiceType,
-                service.Taxable, service.Discountable, service.PreAuthorization, service.Refundable, service.ServiceGroupId,
-                service.ServiceGroupName, service.RequiredPerformaingPhyscian, service.DefaultReportingTime, service.RequireLTRT),
             ServicePrice = args.ServicePrice,
             ServiceReferencePrice = args.ServiceReferencePrice,
             Deposit = args.Deposit,
         };
+        entity.SetService(args.Service);
+        return entity;
     }
+
+    public void SetService(CreateServiceValueObjectArgs service)
+        => Service = new(service.Id, service.Code, service.HISCode, service.Name, service.SecondaryLanguageName, service.ServiceType,
+            service.Taxable, service.Discountable, service.PreAuthorization, service.Refundable, service.ServiceGroupId,
+            service.ServiceGroupName, service.RequiredPerformaingPhyscian, service.DefaultReportingTime, service.RequireLTRT);
 
     public void UpdatePrice(decimal servicePrice) => ServicePrice = servicePrice;
 

@@ -130,6 +130,9 @@ public class MainPriceListServiceManager(IRepository<MainPriceListServiceEntity,
         return Result.Ok();
     }
 
+    public Task<Result> UpdateMainPriceListsServiceAsync(UpdateServiceValueObjectArgs args)
+        => UpdateAllAsync(s => s.Service.Id == args.Id, s => s.SetService(args));
+
     public Task<Result> UpdateMainPriceListAsync(MainPriceListEntity mainPriceList)
         => UpdateAllAsync(s => s.MainPriceList.Id == mainPriceList.Id, s => s.SetMainPriceList(mainPriceList.Code, mainPriceList.Name, mainPriceList.ActiveStatus));
 

@@ -60,6 +60,8 @@ public class RoomEntity : LookupEntity, IUpdatable<UpdateRoomArgs>
     }
 
     public void RemoveRoomWorkingTimes() => WorkingTimes.Clear();
+
+    public void SetBranch(RoomBranchValueObject branch) => Branch = branch;
 }
 
 public record RoomBranchValueObject(Guid BranchId, string BranchCode, string BranchName);

@@ -31,4 +31,7 @@ public class RoomManager(IRepository<RoomEntity, Guid> repository, ILocalEventBu
         await localEventBus.PublishAsync(new RoomUpdatedLocalEto(currentTenant.Id, room.Id));
         return result;
     }
+
+    public Task<Result> UpdateRoomBranchAsync(Guid branchId, string branchCode, string branchName)
+        => UpdateAllAsync(r => r.Branch.BranchId == branchId, r => r.SetBranch(r.Branch with { BranchCode = branchCode, BranchName = branchName }));
 }

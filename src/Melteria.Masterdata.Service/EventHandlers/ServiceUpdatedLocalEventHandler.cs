@@ -53,7 +53,8 @@ public class ServiceUpdatedLocalEventHandler :
             ServiceGroupId = serviceEntity.Value.ServiceGroup.ServiceGroupId,
             ServiceGroupName = serviceEntity.Value.ServiceGroup.ServiceGroupName,
             RequiredPerformaingPhyscian = serviceEntity.Value.RequiredPerformaingPhyscian,
-            DefaultReportingTime = serviceEntity.Value.DefaultReportingTime
+            DefaultReportingTime = serviceEntity.Value.DefaultReportingTime,
+            RequireLTRT = serviceEntity.Value.RequireLTRT
         };
         var result = await _mainPriceListServiceManager
                         .UpdateMainPriceListsServiceAsync(updateServiceArgs);

@@ -2,7 +2,6 @@ using Melteria.Masterdata.Args.Modality;
 using Melteria.Masterdata.Args.Shared;
 using Melteria.Masterdata.Branch;
 using Melteria.Masterdata.Common;
-using Melteria.Masterdata.Coverage;
 using Melteria.Masterdata.CoveragePlan;
 using Melteria.Masterdata.LocalEventArgs;
 using Melteria.Masterdata.Modality;
