@@ -128,7 +128,7 @@ public class CoveragePlanTests(HostFixture host)
     }
 
     [Fact]
-    public async Task A_last_complementary_list_without_a_complementary_one_is_refused_on_create_and_update()
+    public async Task A_last_complementary_list_without_a_complementary_one_or_a_template_that_is_no_docx_is_refused()
     {
         var s = await host.CreatePlanAsync();
         var body = CoveragePlanJobs.PlanBody(s, "Wrong");
@@ -141,6 +141,9 @@ public class CoveragePlanTests(HostFixture host)
 
         Assert.Equal((403, message), (status, created.GetProperty("error").GetProperty("message").GetString()));
         Assert.Equal(message, updated.GetProperty("errors")[0].GetString());
+        body["priceApprovalTemplate"] = new { fileId = Guid.NewGuid(), fileName = "approval.pdf" };
+        var (_, template) = await host.SendRawAsync(HttpMethod.Post, Api, body);
+        Assert.Equal("The price approval template must be a .docx file.", template.GetProperty("error").GetProperty("validationErrors")[0].GetProperty("message").GetString());
     }
 
     [Fact]
