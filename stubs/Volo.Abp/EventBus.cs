@@ -29,16 +29,16 @@ namespace Volo.Abp.EventBus
 
         private async Task TriggerHandlersAsync<THandler>(Func<THandler, Task> handle)
         {
-            int handlerCount;
+            List<Type> handlerTypes;
             using (var scope = scopeFactory.CreateScope())
             {
-                handlerCount = scope.ServiceProvider.GetServices<THandler>().Count();
+                handlerTypes = scope.ServiceProvider.GetServices<THandler>().Select(h => h!.GetType()).ToList();
             }
-            for (var i = 0; i < handlerCount; i++)
+            foreach (var handlerType in handlerTypes)
             {
                 using var scope = scopeFactory.CreateScope();
                 using var unitOfWork = scope.ServiceProvider.GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true);
-                await handle(scope.ServiceProvider.GetServices<THandler>().ElementAt(i));
+                await handle((THandler)scope.ServiceProvider.GetRequiredService(handlerType));
                 await unitOfWork.CompleteAsync();
             }
         }

@@ -113,18 +113,18 @@ namespace Microsoft.Extensions.DependencyInjection
             foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition))
             {
                 var interfaces = type.GetInterfaces();
-                var services1 = new List<Type>();
+                var serviceTypes = new List<Type>();
                 if (typeof(IApplicationService).IsAssignableFrom(type))
                 {
-                    services1.AddRange(interfaces.Where(i => i.Assembly != typeof(AbpModule).Assembly && !i.IsGenericType));
+                    serviceTypes.AddRange(interfaces.Where(i => i.Assembly != typeof(AbpModule).Assembly && !i.IsGenericType));
                 }
-                services1.AddRange(interfaces.Where(i => i.IsGenericType && ConventionalInterfaces.Contains(i.GetGenericTypeDefinition())));
-                services1.AddRange(interfaces.Where(i => !i.IsGenericType && type.Name.EndsWith(i.Name[1..])));
+                serviceTypes.AddRange(interfaces.Where(i => i.IsGenericType && ConventionalInterfaces.Contains(i.GetGenericTypeDefinition())));
+                serviceTypes.AddRange(interfaces.Where(i => !i.IsGenericType && type.Name.EndsWith(i.Name[1..])));
                 if (typeof(IDataSeedContributor).IsAssignableFrom(type))
                 {
-                    services1.Add(typeof(IDataSeedContributor));
+                    serviceTypes.Add(typeof(IDataSeedContributor));
                 }
-                var isConventional = services1.Count > 0
+                var isConventional = serviceTypes.Count > 0
                     || typeof(IApplicationService).IsAssignableFrom(type)
                     || typeof(DomainService).IsAssignableFrom(type)
                     || typeof(ITransientDependency).IsAssignableFrom(type)
@@ -135,7 +135,7 @@ namespace Microsoft.Extensions.DependencyInjection
                 }
                 var lifetime = typeof(ISingletonDependency).IsAssignableFrom(type) ? ServiceLifetime.Singleton : ServiceLifetime.Transient;
                 services.Add(new ServiceDescriptor(type, sp => CreateWithPropertyInjection(sp, type), lifetime));
-                foreach (var serviceType in services1.Distinct())
+                foreach (var serviceType in serviceTypes.Distinct())
                 {
                     services.Add(new ServiceDescriptor(serviceType, sp => sp.GetRequiredService(type), lifetime));
                 }
