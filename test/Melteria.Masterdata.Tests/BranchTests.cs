@@ -2,7 +2,6 @@ using Melteria.Masterdata.AdditionalInfo;
 using Melteria.Masterdata.AdditionalInfoType;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Domain.Repositories;
-using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.Tests;
 
@@ -17,14 +16,6 @@ public class BranchTests(HostFixture host)
             code = name, name, isActive = true, latitude = 30.04, longitude = 31.23, pacsRouterAEtitle = "AE", pacsRouterRealIP = new[] { "10.0.0.1" },
             workingTimes, responsiblePersonal = responsiblePersonal ?? [], additionalInfo
         };
-
-    private async Task<T> InUnitOfWorkAsync<T>(Func<IServiceProvider, Task<T>> action)
-    {
-        using var unitOfWork = host.Services.GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true);
-        var result = await action(host.Services);
-        await unitOfWork.CompleteAsync();
-        return result;
-    }
 
     [Fact]
     public async Task Branches_with_working_times_and_responsible_personnel_are_created_read_listed_selected_exported_updated_and_deleted()
@@ -70,10 +61,10 @@ public class BranchTests(HostFixture host)
     [Fact]
     public async Task Additional_info_values_are_kept_by_the_additional_info_handlers()
     {
-        var typeId = await InUnitOfWorkAsync(async services =>
+        var typeId = await host.InUnitOfWorkAsync(async services =>
             (await services.GetRequiredService<IRepository<AdditionalInfoTypeEntity, Guid>>().InsertAsync(AdditionalInfoTypeEntity.Create(Guid.NewGuid(), "Tax Number"))).Id);
         Task<List<AdditionalInfoEntity>> RowsAsync(Guid branchId)
-            => InUnitOfWorkAsync(services => services.GetRequiredService<IRepository<AdditionalInfoEntity, Guid>>().GetListAsync(x => x.EntityTypeId == branchId));
+            => host.InUnitOfWorkAsync(services => services.GetRequiredService<IRepository<AdditionalInfoEntity, Guid>>().GetListAsync(x => x.EntityTypeId == branchId));
         object Info(string value) => BranchBody("Info", additionalInfo: [new { additionalInfoTypeId = typeId, additionalInfoValue = value }]);
 
         var id = await host.CreateAsync("branch", Info("123"));

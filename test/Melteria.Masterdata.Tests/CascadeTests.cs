@@ -1,6 +1,5 @@
 using Melteria.Masterdata.AdditionalInfoType;
 using Microsoft.Extensions.DependencyInjection;
-using NPOI.XSSF.UserModel;
 using Volo.Abp.Domain.Repositories;
 
 namespace Melteria.Masterdata.Tests;
@@ -111,18 +110,12 @@ public class CascadeTests(HostFixture host)
     {
         var s = await host.CreatePlanAsync();
         var locked = await LockedPlanOnSameListsAsync(s);
-        using var response = await host.CreateClient().PostAsJsonAsync($"{PriceListApi}/export", new { mainPriceListId = s.Parent });
-        var workbook = new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
+        var workbook = await host.ExportAsync($"{PriceListApi}/export", new { mainPriceListId = s.Parent });
         var sheet = workbook.GetSheetAt(0);
         Enumerable.Range(1, 2).Select(sheet.GetRow).Single(r => r.GetCell(1).StringCellValue == $"A {s.Prefix}").GetCell(2).SetCellValue(150);
-        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
-        using var stream = new MemoryStream();
-        workbook.Write(stream, true);
 
-        using var upload = await host.CreateClient().PostAsync($"{PriceListApi}/upload",
-            new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } });
+        await host.UploadAsync($"{PriceListApi}/upload", workbook);
 
-        upload.EnsureSuccessStatusCode();
         Assert.Equal([165m, 220m, 320m], (await host.PlanServicesAsync(s.Plan)).Select(r => r.Price));
         Assert.Equal([110m, 220m, 320m], (await host.PlanServicesAsync(locked)).Select(r => r.Price));
         Assert.Equal(["Services removed", "Services added"], (await host.PlanLogAsync(s.Plan))[^2..]);

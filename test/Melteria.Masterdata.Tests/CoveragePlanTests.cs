@@ -32,7 +32,7 @@ public static class CoveragePlanJobs
 
     public static async Task<PlanSetup> CreatePlanAsync(this HostFixture host, Action<Dictionary<string, object>> change = null)
     {
-        var prefix = ModalityJobs.Unique();
+        var prefix = HostFixture.Unique();
         var group = await host.CreateAsync("service-group", new { code = prefix, name = prefix, isActive = true });
         var services = new[] { await host.CreateServiceAsync(prefix, "A", group), await host.CreateServiceAsync(prefix, "B", group), await host.CreateServiceAsync(prefix, "C", group) };
         var parent = await host.CreateAsync("main-price-list", new { code = $"P{prefix}", name = $"Parent {prefix}", activeStatus = true });
@@ -72,15 +72,7 @@ public class CoveragePlanTests(HostFixture host)
 
     private Task<XSSFWorkbook> ExportAsync(Guid plan) => host.ExportAsync($"{Api}/{plan}/export-coverage-plan");
 
-    private async Task<(int Status, JsonElement Body)> UploadAsync(XSSFWorkbook workbook)
-    {
-        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
-        using var stream = new MemoryStream();
-        workbook.Write(stream, true);
-        using var content = new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } };
-        using var response = await host.CreateClient().PostAsync($"{Api}/upload", content);
-        return ((int)response.StatusCode, await response.Content.ReadFromJsonAsync<JsonElement>());
-    }
+    private Task<(int Status, JsonElement Body)> UploadAsync(XSSFWorkbook workbook) => host.UploadRawAsync($"{Api}/upload", workbook);
 
     [Fact]
     public async Task A_plan_is_built_from_its_parent_and_complementary_lists_and_read_back()

@@ -1,8 +1,11 @@
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Npgsql;
+using NPOI.XSSF.UserModel;
+using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.Tests;
 
@@ -35,6 +38,40 @@ public class HostFixture : WebApplicationFactory<Program>, IAsyncLifetime
     {
         using var response = await CreateClient().SendAsync(new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) });
         return ((int)response.StatusCode, await response.Content.ReadFromJsonAsync<JsonElement>());
+    }
+
+    public static string Unique() => Guid.NewGuid().ToString("N")[..8];
+
+    public async Task<T> InUnitOfWorkAsync<T>(Func<IServiceProvider, Task<T>> action)
+    {
+        using var unitOfWork = Services.GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true);
+        var result = await action(Services);
+        await unitOfWork.CompleteAsync();
+        return result;
+    }
+
+    public async Task<XSSFWorkbook> ExportAsync(string url, object body = null)
+    {
+        using var response = await CreateClient().PostAsJsonAsync(url, body ?? new { });
+        response.EnsureSuccessStatusCode();
+        return new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
+    }
+
+    public async Task<(int Status, JsonElement Body)> UploadRawAsync(string url, XSSFWorkbook workbook)
+    {
+        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
+        using var stream = new MemoryStream();
+        workbook.Write(stream, true);
+        using var content = new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } };
+        using var response = await CreateClient().PostAsync(url, content);
+        return ((int)response.StatusCode, await response.Content.ReadFromJsonAsync<JsonElement>());
+    }
+
+    public async Task<JsonElement> UploadAsync(string url, XSSFWorkbook workbook)
+    {
+        var (status, body) = await UploadRawAsync(url, workbook);
+        Assert.True(status == 200, body.ToString());
+        return body;
     }
 
     public Task InitializeAsync()

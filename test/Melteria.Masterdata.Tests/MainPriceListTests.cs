@@ -7,8 +7,6 @@ public class MainPriceListTests(HostFixture host)
 {
     private const string Api = "/api/app/main-price-list-service";
 
-    private static string Unique() => Guid.NewGuid().ToString("N")[..8];
-
     private Task<Guid> CreatePriceListAsync(string name) => host.CreateAsync("main-price-list", new { code = name, name, activeStatus = true });
 
     private async Task<List<Guid>> CreateServicesAsync(string prefix, params string[] codes)
@@ -35,23 +33,9 @@ public class MainPriceListTests(HostFixture host)
         => (await host.SendAsync(HttpMethod.Get, $"/api/app/main-price-list/main-price-list-log-list?MainPriceListId={priceList}&Sorting=CreationTime&MaxResultCount=100"))
             .GetProperty("items").EnumerateArray().Select(l => l.GetProperty("actionDescription").GetString()).ToList();
 
-    private async Task<XSSFWorkbook> ExportAsync(Guid priceList)
-    {
-        using var response = await host.CreateClient().PostAsJsonAsync($"{Api}/export", new { mainPriceListId = priceList });
-        response.EnsureSuccessStatusCode();
-        return new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
-    }
+    private Task<XSSFWorkbook> ExportAsync(Guid priceList) => host.ExportAsync($"{Api}/export", new { mainPriceListId = priceList });
 
-    private async Task<JsonElement> UploadAsync(XSSFWorkbook workbook)
-    {
-        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
-        using var stream = new MemoryStream();
-        workbook.Write(stream, true);
-        using var content = new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } };
-        using var response = await host.CreateClient().PostAsync($"{Api}/upload", content);
-        Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
-        return await response.Content.ReadFromJsonAsync<JsonElement>();
-    }
+    private Task<JsonElement> UploadAsync(XSSFWorkbook workbook) => host.UploadAsync($"{Api}/upload", workbook);
 
     [Fact]
     public Task Price_lists_are_created_read_listed_selected_exported_updated_and_deleted()

@@ -2,9 +2,7 @@ using Melteria.Masterdata.DataSeed;
 using Melteria.Masterdata.Modality;
 using Melteria.Masterdata.ModalityGroup;
 using Microsoft.Extensions.DependencyInjection;
-using NPOI.XSSF.UserModel;
 using Volo.Abp.Domain.Repositories;
-using Volo.Abp.Uow;
 using static Melteria.Masterdata.Tests.BranchTests;
 using static Melteria.Masterdata.Tests.ModalityJobs;
 
@@ -14,16 +12,6 @@ public record ModalityPlace(Guid Branch, Guid Room, Guid Group, string Prefix);
 
 public static class ModalityJobs
 {
-    public static string Unique() => Guid.NewGuid().ToString("N")[..8];
-
-    public static async Task<T> InUnitOfWorkAsync<T>(this HostFixture host, Func<IServiceProvider, Task<T>> action)
-    {
-        using var unitOfWork = host.Services.GetRequiredService<IUnitOfWorkManager>().Begin(requiresNew: true);
-        var result = await action(host.Services);
-        await unitOfWork.CompleteAsync();
-        return result;
-    }
-
     public static object RoomBody(string name, Guid branchId)
         => new { code = name, name, isActive = true, targetCash = 100, targetContracts = 2, maxCapcityPerHour = 4, branchId, workingTimes = AllDays("09:00", "17:00") };
 
@@ -43,23 +31,6 @@ public static class ModalityJobs
     public static Task<Guid> CreateModalityAsync(this HostFixture host, ModalityPlace place, string name, object questioner = null)
         => host.CreateAsync("modality", ModalityBody(place, $"{place.Prefix} {name}", questioner: questioner));
 
-    public static async Task<XSSFWorkbook> ExportAsync(this HostFixture host, string url, object body = null)
-    {
-        using var response = await host.CreateClient().PostAsJsonAsync(url, body ?? new { });
-        response.EnsureSuccessStatusCode();
-        return new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
-    }
-
-    public static async Task<JsonElement> UploadAsync(this HostFixture host, string url, XSSFWorkbook workbook)
-    {
-        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
-        using var stream = new MemoryStream();
-        workbook.Write(stream, true);
-        using var content = new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } };
-        using var response = await host.CreateClient().PostAsync(url, content);
-        Assert.Equal(200, (int)response.StatusCode);
-        return await response.Content.ReadFromJsonAsync<JsonElement>();
-    }
 }
 
 [Collection(nameof(HostCollection))]

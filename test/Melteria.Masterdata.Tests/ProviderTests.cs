@@ -16,8 +16,6 @@ public class ProviderTests(HostFixture host)
 {
     private const string Api = "/api/app/provider";
 
-    private static string Unique() => Guid.NewGuid().ToString("N")[..8];
-
     private static Dictionary<string, object> Body(string name, bool isActive = true) => new()
     {
         ["name"] = name, ["code"] = name, ["secondaryLanguageName"] = $"{name} 2", ["phoneNumber"] = "+201001234567", ["paymentType"] = 1,

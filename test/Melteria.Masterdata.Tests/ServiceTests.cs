@@ -8,8 +8,6 @@ public class ServiceTests(HostFixture host)
 {
     private const string Api = "/api/app/service-service";
 
-    private static string Unique() => Guid.NewGuid().ToString("N")[..8];
-
     private async Task<(Guid BodyPart, Guid Classification, Guid Group)> CreateLookupsAsync(string prefix)
         => (await host.CreateAsync("body-part", new { code = prefix, name = $"{prefix} Knee", isActive = true }),
             await host.CreateAsync("classification", new { code = prefix, name = $"{prefix} Class", isActive = true }),
@@ -35,22 +33,9 @@ public class ServiceTests(HostFixture host)
     private async Task<JsonElement> ListAsync(string name)
         => (await host.SendAsync(HttpMethod.Get, $"{Api}?Name={name}&Sorting=Name&MaxResultCount=100")).GetProperty("items");
 
-    private async Task<XSSFWorkbook> ExportAsync(string name)
-    {
-        using var response = await host.CreateClient().PostAsJsonAsync($"{Api}/export", new { name });
-        response.EnsureSuccessStatusCode();
-        return new XSSFWorkbook(await response.Content.ReadAsStreamAsync());
-    }
+    private Task<XSSFWorkbook> ExportAsync(string name) => host.ExportAsync($"{Api}/export", new { name });
 
-    private async Task<(int Status, string Body)> UploadAsync(XSSFWorkbook workbook)
-    {
-        XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
-        using var stream = new MemoryStream();
-        workbook.Write(stream, true);
-        using var content = new MultipartFormDataContent { { new ByteArrayContent(stream.ToArray()), "excelSheet", "data.xlsx" } };
-        using var response = await host.CreateClient().PostAsync($"{Api}/upload", content);
-        return ((int)response.StatusCode, await response.Content.ReadAsStringAsync());
-    }
+    private Task<(int Status, JsonElement Body)> UploadAsync(XSSFWorkbook workbook) => host.UploadRawAsync($"{Api}/upload", workbook);
 
     [Fact]
     public async Task Create_returns_the_service_with_its_body_part_classification_and_group_and_get_reads_it_back()
@@ -236,7 +221,7 @@ public class ServiceTests(HostFixture host)
 
         var (status, body) = await UploadAsync(workbook);
 
-        Assert.True(status == 200, body);
+        Assert.True(status == 200, body.ToString());
         var updated = await GetAsync(id);
         Assert.Equal($"{prefix} Renamed", updated.GetProperty("secondaryLanguageName").GetString());
         Assert.True(updated.GetProperty("requiresTechnician").GetBoolean());
@@ -265,7 +250,7 @@ public class ServiceTests(HostFixture host)
         var (status, body) = await UploadAsync(workbook);
 
         Assert.Equal(403, status);
-        Assert.Equal(message, JsonDocument.Parse(body).RootElement.GetProperty("error").GetProperty("message").GetString());
+        Assert.Equal(message, body.GetProperty("error").GetProperty("message").GetString());
         Assert.Equal(JsonValueKind.Null, (await GetAsync(id)).GetProperty("description").ValueKind);
     }
 }
