@@ -118,13 +118,7 @@ public class MainPriceListServiceManager(IRepository<MainPriceListServiceEntity,
 
     public async Task<Result> UpdateManyMainPriceServicesAsync(Guid mainPriceListId, List<MainPriceListServiceEntity> entities)
     {
-        foreach (var entity in entities)
-        {
-            if (await Repository.FindAsync(entity.Id) == null)
-            {
-                await Repository.InsertAsync(entity);
-            }
-        }
+        await UpsertAllAsync(entities);
         await localEventBus.PublishAsync(new MainPriceListServicesUploadedLocalEto(currentTenant.Id, mainPriceListId));
         await localEventBus.PublishAsync(ActionDone(mainPriceListId, MainPriceListLogActionEnum.UploadMainPriceListServices));
         return Result.Ok();
