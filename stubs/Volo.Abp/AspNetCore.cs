@@ -239,6 +239,12 @@ namespace Volo.Abp.AspNetCore.Mvc
 
         private ObjectResult ToErrorResult(Exception exception)
         {
+            if (exception is AggregateException aggregate && aggregate.Flatten().InnerExceptions is [var inner, ..] inners
+                && inner is BusinessException or AbpValidationException or EntityNotFoundException
+                && inners.All(e => e.GetType() == inner.GetType()))
+            {
+                exception = inner;
+            }
             var (status, code) = exception switch
             {
                 EntityNotFoundException => (StatusCodes.Status404NotFound, null),

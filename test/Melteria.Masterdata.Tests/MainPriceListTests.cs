@@ -15,7 +15,7 @@ public class MainPriceListTests(HostFixture host)
         var ids = new List<Guid>();
         foreach (var code in codes)
         {
-            ids.Add(await host.CreateAsync("service-service", new { code, hisCode = $"H{code}", name = $"{prefix} {code}", isActive = true, serviceType = code == "Lab" ? 2 : 1, serviceGroupId = group }));
+            ids.Add(await host.CreateAsync("service-service", new { code, hisCode = $"H{code}", name = $"{prefix} {code}", isActive = true, serviceType = code == "Lab" ? 2 : 1, defaultReportingTime = 24, serviceGroupId = group }));
         }
         return ids;
     }
@@ -99,6 +99,7 @@ public class MainPriceListTests(HostFixture host)
         var radiology = await ListAsync(priceList, "&ServiceType=1&Sorting=serviceName desc");
         Assert.Equal([$"{prefix} B", $"{prefix} A"], radiology.EnumerateArray().Select(s => s.GetProperty("serviceName").GetString()));
         Assert.Equal(services[1], (await ListAsync(priceList, "&Code=B&PriceFrom=100&PriceTo=100"))[0].GetProperty("serviceId").GetGuid());
+        Assert.Equal(24m, (await ListAsync(priceList, "&Code=A"))[0].GetProperty("defaultReportingTime").GetDecimal());
         var ids = await host.SendAsync(HttpMethod.Get, $"{Api}/main-price-list-service-select-two-list?mainPriceListId={priceList}");
         Assert.Equal(services.Order(), ids.EnumerateArray().Select(i => i.GetGuid()).Order());
     }
@@ -212,6 +213,28 @@ public class MainPriceListTests(HostFixture host)
 
         Assert.False(result.GetProperty("isSuccess").GetBoolean());
         Assert.Equal(message, result.GetProperty("errors")[0].GetString());
+        Assert.Equal(100m, (await ListAsync(priceList))[0].GetProperty("servicePrice").GetDecimal());
+    }
+
+    [Fact]
+    public async Task An_upload_naming_an_unknown_service_answers_403_with_its_text_and_changes_no_price()
+    {
+        var prefix = Unique();
+        var priceList = await CreatePriceListAsync(prefix);
+        await AddAsync(priceList, (await CreateServicesAsync(prefix, "A"))[0], 100);
+        var workbook = await ExportAsync(priceList);
+        var sheet = workbook.GetSheetAt(0);
+        sheet.GetRow(1).GetCell(2).SetCellValue(1);
+        var row = sheet.GetRow(2);
+        row.CreateCell(0).SetCellValue(prefix);
+        row.CreateCell(1).SetCellValue("X-Ray Hnad");
+        row.CreateCell(2).SetCellValue(60);
+        row.CreateCell(3).SetCellValue(50);
+
+        var (status, body) = await host.UploadRawAsync($"{Api}/upload", workbook);
+
+        Assert.Equal(403, status);
+        Assert.Equal("A row has no known service name.", body.GetProperty("error").GetProperty("message").GetString());
         Assert.Equal(100m, (await ListAsync(priceList))[0].GetProperty("servicePrice").GetDecimal());
     }
 

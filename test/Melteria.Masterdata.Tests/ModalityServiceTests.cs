@@ -64,6 +64,18 @@ public class ModalityServiceTests(HostFixture host)
     }
 
     [Fact]
+    public async Task The_query_for_a_room_with_no_modality_answers_without_a_value()
+    {
+        var place = await host.CreatePlaceAsync();
+        var service = await CreateServiceAsync(host, $"{place.Prefix} S");
+
+        var (status, body) = await host.SendRawAsync(HttpMethod.Get, $"{Api}/modality-service-with-room-and-service-id?roomId={place.Room}&serviceId={service}");
+
+        Assert.Equal(200, status);
+        Assert.Equal(JsonValueKind.Null, body.GetProperty("value").ValueKind);
+    }
+
+    [Fact]
     public async Task Uploading_the_export_with_a_changed_time_and_a_new_row_updates_and_adds_modality_services()
     {
         var place = await host.CreatePlaceAsync();

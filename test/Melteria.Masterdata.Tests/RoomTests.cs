@@ -46,6 +46,19 @@ public class RoomTests(HostFixture host)
     }
 
     [Fact]
+    public async Task A_refused_room_update_keeps_the_rooms_hours()
+    {
+        var branchId = await host.CreateAsync("branch", BranchBody("Morning", [new { day = 1, start = "08:00", end = "14:00" }]));
+        var id = await host.CreateAsync("room", Room("Early", branchId, [new { day = 1, start = "09:00", end = "13:00" }]));
+
+        var (_, refused) = await host.SendRawAsync(HttpMethod.Put, $"/api/app/room/{id}", Room("Early", branchId, [new { day = 1, start = "12:00", end = "15:00" }]));
+
+        Assert.False(refused.GetProperty("isSuccess").GetBoolean());
+        var hours = (await host.SendAsync(HttpMethod.Get, $"/api/app/room/{id}")).GetProperty("workingTimes")[0];
+        Assert.Equal(("09:00", "13:00"), (hours.GetProperty("start").GetString(), hours.GetProperty("end").GetString()));
+    }
+
+    [Fact]
     public async Task The_open_rooms_check_answers_whether_the_branch_and_its_rooms_work_at_the_service_date()
     {
         var serviceDate = DateTime.UtcNow.Date.AddHours(12);

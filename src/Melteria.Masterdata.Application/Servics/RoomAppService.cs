@@ -202,6 +202,16 @@ namespace Melteria.Masterdata.Room
                 WorkingTimes = input.WorkingTimes != null ? RoomMapper.ToRoomWorkingTimes(input.WorkingTimes) : null
             };
 
+            if (input.BranchId != null && args.WorkingTimes is not null && args.WorkingTimes.Any())
+            {
+                var validationResult = await ValidateRoomWorkingHoursAgainstBranchAsync(
+                    input.BranchId.Value, 
+                    args.WorkingTimes,
+                    input.Name); 
+                if (validationResult.IsFailed)
+                    return Result.Fail<RoomDto>(validationResult.Errors).ToResultDto();
+            }
+
             if (input.PerformingPhysicians != null && input.PerformingPhysicians.Count > 0)
             {
                 var physicians = args.PerformingPhysicians
@@ -226,16 +236,6 @@ namespace Melteria.Masterdata.Room
             else
             {
                 roomEntity.RemoveRoomWorkingTimes();
-            }
-
-            if (input.BranchId != null && args.WorkingTimes is not null && args.WorkingTimes.Any())
-            {
-                var validationResult = await ValidateRoomWorkingHoursAgainstBranchAsync(
-                    input.BranchId.Value, 
-                    args.WorkingTimes,
-                    input.Name); 
-                if (validationResult.IsFailed)
-                    return Result.Fail<RoomDto>(validationResult.Errors).ToResultDto();
             }
 
             var roomResult = await _roomManager.UpdateAsync(roomEntity, args);

@@ -156,6 +156,7 @@ namespace Melteria.Masterdata.MainPriceListService
                     ServiceGroupId = serviceEntity.ServiceGroup.ServiceGroupId,
                     ServiceGroupName = serviceEntity.ServiceGroup.ServiceGroupName,
                     RequiredPerformaingPhyscian = serviceEntity.RequiredPerformaingPhyscian,
+                    DefaultReportingTime = serviceEntity.DefaultReportingTime,
                     RequireLTRT = serviceEntity.RequireLTRT
                 };
 
@@ -348,6 +349,7 @@ namespace Melteria.Masterdata.MainPriceListService
                 ServiceGroupId = serviceEntity.ServiceGroup.ServiceGroupId,
                 ServiceGroupName = serviceEntity.ServiceGroup.ServiceGroupName,
                 RequiredPerformaingPhyscian = serviceEntity.RequiredPerformaingPhyscian,
+                DefaultReportingTime = serviceEntity.DefaultReportingTime,
                 RequireLTRT = serviceEntity.RequireLTRT
             };
 
