@@ -74,6 +74,13 @@ public class CascadeTests(HostFixture host)
         Assert.True(plan.GetProperty("suspendJobOrder").GetBoolean());
         Assert.Equal(["approval.docx", "Referral"], plan.GetProperty("documents").EnumerateArray().Select(d => d.GetProperty("text").GetString()).Order());
         Assert.Equal(["approval.docx", "Card"], (await PlanAsync(other)).GetProperty("documents").EnumerateArray().Select(d => d.GetProperty("text").GetString()).Order());
+
+        await UpdateProviderAsync(s.Provider, (_, body) =>
+        {
+            body["documents"] = new[] { new { text = "Passport", required = true, document = "passport.pdf" } };
+            body["additionalInfo"] = null;
+        });
+        Assert.Equal(["approval.docx", "Passport"], (await PlanAsync(s.Plan)).GetProperty("documents").EnumerateArray().Select(d => d.GetProperty("text").GetString()).Order());
     }
 
     [Fact]

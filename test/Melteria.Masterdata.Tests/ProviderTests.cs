@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using Melteria.Masterdata.AdditionalInfo;
 using Melteria.Masterdata.AdditionalInfoType;
 using Melteria.Masterdata.EntityFrameworkCore;
+using Melteria.Masterdata.Provider;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -61,7 +62,7 @@ public class ProviderTests(HostFixture host)
         var id = await CreateAsync(Body($"{prefix}B"));
         await CreateAsync(Body($"{prefix}A"));
 
-        var read = await host.SendAsync(HttpMethod.Get, $"{Api}/{id}");
+        var read = await SignedInAsync(HttpMethod.Get, $"{Api}/{id}");
         Assert.Equal(("Dokki", "2026-01-01", "secret"), (read.GetProperty("address").GetProperty("cityName").GetString(),
             read.GetProperty("contractExpireDate").GetString(), read.GetProperty("portalLoginPassword").GetString()));
         Assert.Equal(["Policy", "Tier"], Texts(read.GetProperty("extraInputs"), "fieldName").Order());
@@ -89,12 +90,15 @@ public class ProviderTests(HostFixture host)
     }
 
     [Fact]
-    public async Task Get_for_update_masks_passwords_for_a_signed_in_caller_and_update_keeps_the_stored_ones()
+    public async Task Passwords_are_masked_for_an_anonymous_caller_and_update_keeps_the_stored_ones()
     {
         var id = await CreateAsync(Body(Unique()));
-        Assert.Equal("secret", (await host.SendAsync(HttpMethod.Get, $"{Api}/{id}/provider-for-update")).GetProperty("portalLoginPassword").GetString());
+        Assert.Equal("secret", (await SignedInAsync(HttpMethod.Get, $"{Api}/{id}/provider-for-update")).GetProperty("portalLoginPassword").GetString());
+        var read = await host.SendAsync(HttpMethod.Get, $"{Api}/{id}");
+        Assert.Equal(("********", "********"), (read.GetProperty("portalLoginPassword").GetString(), read.GetProperty("branchPortalData")[0].GetProperty("portalData")[0].GetProperty("password").GetString()));
+        Assert.Equal("********", (await host.SendAsync(HttpMethod.Get, $"{Api}?Name={read.GetProperty("name").GetString()}")).GetProperty("items")[0].GetProperty("portalLoginPassword").GetString());
 
-        var form = JsonNode.Parse((await SignedInAsync(HttpMethod.Get, $"{Api}/{id}/provider-for-update")).GetRawText())!;
+        var form = JsonNode.Parse((await host.SendAsync(HttpMethod.Get, $"{Api}/{id}/provider-for-update")).GetRawText())!;
         Assert.Equal("********", (string)form["portalLoginPassword"]);
         Assert.Equal("********", (string)form["branchPortalData"]![0]!["portalData"]![0]!["password"]);
 
@@ -103,9 +107,9 @@ public class ProviderTests(HostFixture host)
         var tier = form["extraInputs"]!.AsArray().Single(e => (string)e!["fieldName"] == "Tier")!;
         tier["ddlOptions"]!.AsArray().Add(new JsonObject { ["optionId"] = 3, ["optionValue"] = "Bronze" });
         form["extraInputs"]!.AsArray().Single(e => (string)e!["fieldName"] == "Policy")!["isHidden"] = true;
-        await SignedInAsync(HttpMethod.Put, $"{Api}/{id}", form);
+        Assert.Equal("********", (await host.SendAsync(HttpMethod.Put, $"{Api}/{id}", form)).GetProperty("portalLoginPassword").GetString());
 
-        var read = await host.SendAsync(HttpMethod.Get, $"{Api}/{id}");
+        read = await SignedInAsync(HttpMethod.Get, $"{Api}/{id}");
         Assert.Equal((name, "secret"), (read.GetProperty("name").GetString(), read.GetProperty("portalLoginPassword").GetString()));
         Assert.Equal("branch-secret", read.GetProperty("branchPortalData")[0].GetProperty("portalData")[0].GetProperty("password").GetString());
         var inputs = read.GetProperty("extraInputs").EnumerateArray().ToDictionary(e => e.GetProperty("fieldName").GetString());
@@ -176,6 +180,9 @@ public class ProviderTests(HostFixture host)
             .ExecuteSqlAsync($"UPDATE \"Providers\" SET \"ExtraProperties\" = '{{\"ReferringPhysician\": true}}' WHERE \"Id\" = {id}"));
 
         Assert.Equal(id, (await host.SendAsync(HttpMethod.Get, $"{Api}/referring-physician-provider")).GetProperty("id").GetGuid());
+
+        await InUnitOfWorkAsync(async (services, _) => (await services.GetRequiredService<IRepository<ProviderEntity, Guid>>().GetAsync(id)).ExtraProperties["ReferringPhysician"] = false);
+        Assert.Equal(JsonValueKind.Undefined, (await host.SendAsync(HttpMethod.Get, $"{Api}/referring-physician-provider")).ValueKind);
     }
 
     [Fact]

@@ -209,7 +209,7 @@ namespace Melteria.Masterdata.Provider
             var filteredQuery = entities.Value;
 
                filteredQuery = filteredQuery.Where(
-                    x => x.Name.Trim().ToLower().Contains(term.Trim().ToLower())
+                    x => x.Name.Trim().ToLower().Contains((term ?? string.Empty).Trim().ToLower())
                     );
 
             var result = filteredQuery.Select(x=> new SelectTwoDto<Guid>(x.Id)
@@ -272,7 +272,7 @@ namespace Melteria.Masterdata.Provider
 
             var updateDto = provider.Value.ToUpdateProviderDto();
 
-            if (CurrentUser.IsAuthenticated)
+            if (!CurrentUser.IsAuthenticated)
             {
                 updateDto.PortalLoginPassword = Mask(updateDto.PortalLoginPassword);
                 var portalDataList = updateDto.BranchPortalData?.SelectMany(b => b.PortalData ?? new()); if (portalDataList is null) portalDataList = Enumerable.Empty<CreateUpdatePortalDataDto>();
@@ -285,7 +285,7 @@ namespace Melteria.Masterdata.Provider
 
         private ProviderDto ForCaller(ProviderDto dto)
         {
-            if (!CurrentUser.IsAuthenticated) return dto;
+            if (CurrentUser.IsAuthenticated) return dto;
             return dto with
             {
                 PortalLoginPassword = Mask(dto.PortalLoginPassword),
@@ -420,23 +420,6 @@ namespace Melteria.Masterdata.Provider
                     EntityType = "I",
                     AdditionalInfo = input.AdditionalInfo.Select(x => (x.AdditionalInfoTypeId, x.AdditionalInfoValue)).ToList()
                 });
-                await _localEventBus.PublishAsync(new ProviderRequiredDocumentUpdatedLocalEto
-                {
-                    TenantId = entity.Value.TenantId ?? Guid.Empty,
-                    ProviderId = entity.Value.Id,
-                    SuspendJobOrder = input.SuspendJobOrder,
-                    SuspendDeliveryProcess = input.SuspendDeliveryProcess,
-                    SuspendReportingProcess = input.SuspendReportingProcess,
-                    Documents = input.Documents != null && input.Documents.Count > 0
-                    ? input.Documents.Select(x => new ProviderDocumentLocalEto
-                    {
-                        Text = x.Text,
-                        Description = x.Description,
-                        Required = x.Required,
-                        Document = x.Document,
-                    }).ToList()
-                    : new List<ProviderDocumentLocalEto> { new() }
-                });
                 Logger.LogDebug("AdditionalInfoValueObjectUpdatedLocalEto Event Published");
             }
             else
@@ -449,6 +432,23 @@ namespace Melteria.Masterdata.Provider
                 });
                 Logger.LogDebug("AdditionalInfoValueObjectDeletedLocalEto Event Published");
             }
+            await _localEventBus.PublishAsync(new ProviderRequiredDocumentUpdatedLocalEto
+            {
+                TenantId = entity.Value.TenantId ?? Guid.Empty,
+                ProviderId = entity.Value.Id,
+                SuspendJobOrder = input.SuspendJobOrder,
+                SuspendDeliveryProcess = input.SuspendDeliveryProcess,
+                SuspendReportingProcess = input.SuspendReportingProcess,
+                Documents = input.Documents != null && input.Documents.Count > 0
+                ? input.Documents.Select(x => new ProviderDocumentLocalEto
+                {
+                    Text = x.Text,
+                    Description = x.Description,
+                    Required = x.Required,
+                    Document = x.Document,
+                }).ToList()
+                : new List<ProviderDocumentLocalEto> { new() }
+            });
 
             if (input.ExtraInputs != null && input.ExtraInputs.Any())
             {
@@ -519,7 +519,7 @@ namespace Melteria.Masterdata.Provider
             }
 
             // Preserve the existing stored password if the client sent the masked
-            // placeholder back (the DTO no longer carries the real secret).
+            // placeholder back (the DTO carries the real secret only to a signed-in caller).
             if (input.PortalLoginPassword == "********")
                 input.PortalLoginPassword = entity.Value.PortalLoginPassword;
 

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Melteria.Masterdata.Provider;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Volo.Abp.Data;
 
@@ -37,7 +38,11 @@ public class ProviderConfiguration : IEntityTypeConfiguration<ProviderEntity>
         builder.HasMany(p => p.Logs).WithOne().HasForeignKey(l => l.ProviderId);
         builder.Property(p => p.ExtraProperties).HasColumnType("jsonb").HasConversion(
             d => JsonSerializer.Serialize(d, (JsonSerializerOptions)null),
-            s => JsonSerializer.Deserialize<ExtraPropertyDictionary>(s, (JsonSerializerOptions)null));
+            s => JsonSerializer.Deserialize<ExtraPropertyDictionary>(s, (JsonSerializerOptions)null),
+            new ValueComparer<ExtraPropertyDictionary>(
+                (a, b) => JsonSerializer.Serialize(a, (JsonSerializerOptions)null) == JsonSerializer.Serialize(b, (JsonSerializerOptions)null),
+                d => JsonSerializer.Serialize(d, (JsonSerializerOptions)null).GetHashCode(),
+                d => JsonSerializer.Deserialize<ExtraPropertyDictionary>(JsonSerializer.Serialize(d, (JsonSerializerOptions)null), (JsonSerializerOptions)null)));
     }
 }
 

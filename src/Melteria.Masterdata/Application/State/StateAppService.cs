@@ -23,6 +23,10 @@ public class StateAppService : MasterdataAppService<StateGetListDto, StateDto>, 
     public async Task<ResultDto<StateDto>> GetAsync(Guid id)
     {
         var data = await _stateManager.GetAsync(id);
+        if (data.IsFailed)
+        {
+            return Result.Fail<StateDto>(data.Errors).ToResultDto();
+        }
         return Result.Ok((StateMapper.ToStateDto(data.Value))).ToResultDto();
     }
 
@@ -78,7 +82,12 @@ public class StateAppService : MasterdataAppService<StateGetListDto, StateDto>, 
 
     public async Task<ResultDto<StateDto>> UpdateAsync(Guid id, CreateUpdateStateDto input)
     {
-        var state = (await _stateManager.GetAsync(id)).Value;
+        var stateResult = await _stateManager.GetAsync(id);
+        if (stateResult.IsFailed)
+        {
+            return Result.Fail<StateDto>(stateResult.Errors).ToResultDto();
+        }
+        var state = stateResult.Value;
 
         var savedEntity = await _stateManager.UpdateAsync(
             state: state,

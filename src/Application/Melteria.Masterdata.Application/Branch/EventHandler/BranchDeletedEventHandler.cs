@@ -9,7 +9,7 @@ using Volo.Abp.Users;
 
 namespace Melteria.Masterdata.Branch.EventHandler
 {
-    public class BranchDeletedEventHandler : LocalEventHandlerBase<BranchCreatedEventHandler, BranchDeletedLocalEto>
+    public class BranchDeletedEventHandler : LocalEventHandlerBase<BranchDeletedEventHandler, BranchDeletedLocalEto>
     {
         private IDistributedEventBus _distributedEventBus => LazyServiceProvider.LazyGetRequiredService<IDistributedEventBus>();
         private ICurrentUser _currentUser => LazyServiceProvider.LazyGetRequiredService<ICurrentUser>();

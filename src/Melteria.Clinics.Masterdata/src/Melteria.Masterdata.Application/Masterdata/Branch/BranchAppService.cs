@@ -56,6 +56,8 @@ public class BranchAppService(
     public async Task<ResultDto<BranchDto>> GetAsync(Guid id)
     {
         var result = await _branchManager.GetAsync(id);
+        if (result.IsFailed)
+            return Result.Fail<BranchDto>(result.Errors).ToResultDto();
         var mappedResult = BranchMapper.ToBranchDto(result.Value);
         return Result.Ok(mappedResult).ToResultDto();
     }
@@ -242,6 +244,8 @@ public class BranchAppService(
     public async Task<ResultDto<BranchDto>> UpdateAsync(Guid id, CreateUpdateBranchDto input)
     {
         var branch = await _branchManager.GetAsync(id);
+        if (branch.IsFailed)
+            return Result.Fail<BranchDto>(branch.Errors).ToResultDto();
         var entity = branch.Value;
         var updateArgs = BranchMapper.ToUpdateBranchArgs(input);
         var defaultCoverageResult = await ResolveDefaultCoverageAsync(input.DefaultProviderId, input.DefaultCoveragePlanId);
