@@ -37,6 +37,8 @@ public class CoveragePlanServiceTests(HostFixture host)
             read.GetProperty("serviceHISCode").GetString(), read.GetProperty("servicePrice").GetDecimal(), read.GetProperty("insuranceCoveragePrice").GetDecimal(),
             read.GetProperty("patientPrice").GetDecimal(), read.GetProperty("mainPriceListId").ValueKind));
         Assert.Equal(id, (await host.SendAsync(HttpMethod.Get, $"{Api}/by-service-and-coverage-plan-id?serviceId={service}&coveraegPlanId={s.Plan}")).GetProperty("id").GetGuid());
+        var (_, none) = await host.SendRawAsync(HttpMethod.Get, $"{Api}/by-service-and-coverage-plan-id?serviceId={Guid.NewGuid()}&coveraegPlanId={s.Plan}");
+        Assert.Equal("No CoveragePlanService with this ServiceId was found.", none.GetProperty("errors")[0].GetString());
         var forUpdate = await host.SendAsync(HttpMethod.Get, $"{Api}/{id}/for-update");
         Assert.Equal((s.Plan, service, "P-1"), (forUpdate.GetProperty("coveragePlanId").GetGuid(), forUpdate.GetProperty("serviceId").GetGuid(),
             forUpdate.GetProperty("providerServiceCode").GetString()));

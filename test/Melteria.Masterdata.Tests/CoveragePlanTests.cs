@@ -106,6 +106,9 @@ public class CoveragePlanTests(HostFixture host)
     {
         var s = await host.CreatePlanAsync();
         var body = CoveragePlanJobs.PlanBody(s, "Renamed");
+        body["parentCoveragePlan"] = CoveragePlanJobs.PriceList(s.Parent, false, 80, 10);
+        await host.SendAsync(HttpMethod.Put, $"{Api}/{s.Plan}", body);
+        Assert.Equal([90m, 180m, 320m], (await host.PlanServicesAsync(s.Plan)).Select(r => r.Price));
         body["parentCoveragePlan"] = CoveragePlanJobs.PriceList(s.Parent, true, 90, 50);
 
         var updated = await host.SendAsync(HttpMethod.Put, $"{Api}/{s.Plan}", body);
@@ -116,23 +119,25 @@ public class CoveragePlanTests(HostFixture host)
         Assert.Equal("Renamed", updated.GetProperty("name").GetString());
         Assert.Equal([150m, 300m, 320m], repriced.Select(r => r.Price));
         Assert.Equal([($"A {s.Prefix}", 150m, 135m, 15m), ($"B {s.Prefix}", 240m, 120m, 120m), ($"C {s.Prefix}", 320m, 160m, 160m)], await host.PlanServicesAsync(s.Plan));
-        Assert.Equal(["Services added", "Services updated", "Services removed", "Services added"], await host.PlanLogAsync(s.Plan));
+        Assert.Equal(["Services added", "Services updated", "Services updated", "Services removed", "Services added"], await host.PlanLogAsync(s.Plan));
     }
 
     [Fact]
-    public async Task A_last_complementary_list_without_a_complementary_one_or_a_template_that_is_no_docx_is_refused()
+    public async Task Price_lists_out_of_order_or_a_template_that_is_no_docx_are_refused()
     {
         var s = await host.CreatePlanAsync();
         var body = CoveragePlanJobs.PlanBody(s, "Wrong");
         body["complementaryCoveragePlan"] = null;
         body["lastComplementaryCoveragePlan"] = CoveragePlanJobs.PriceList(s.Complementary, false, 50, 20);
-        const string message = "The price lists are not in a valid order: a last complementary price list needs a complementary and a parent price list.";
+        const string message = "The price lists are not in a valid order: a complementary price list needs a parent price list, and a last complementary price list a complementary one.";
 
         var (status, created) = await host.SendRawAsync(HttpMethod.Post, Api, body);
         var (_, updated) = await host.SendRawAsync(HttpMethod.Put, $"{Api}/{s.Plan}", body);
 
         Assert.Equal((403, message), (status, created.GetProperty("error").GetProperty("message").GetString()));
         Assert.Equal(message, updated.GetProperty("errors")[0].GetString());
+        (body["parentCoveragePlan"], body["complementaryCoveragePlan"], body["lastComplementaryCoveragePlan"]) = (null, body["lastComplementaryCoveragePlan"], null);
+        Assert.Equal(message, (await host.SendRawAsync(HttpMethod.Post, Api, body)).Body.GetProperty("error").GetProperty("message").GetString());
         body["priceApprovalTemplate"] = new { fileId = Guid.NewGuid(), fileName = "approval.pdf" };
         var (_, template) = await host.SendRawAsync(HttpMethod.Post, Api, body);
         Assert.Equal("The price approval template must be a .docx file.", template.GetProperty("error").GetProperty("validationErrors")[0].GetProperty("message").GetString());
@@ -259,5 +264,19 @@ public class CoveragePlanTests(HostFixture host)
         Assert.Equal(403, status);
         Assert.Equal($"The sheet names more than one insurance provider: Provider {s.Prefix}, Someone else.", result.GetProperty("error").GetProperty("message").GetString());
         Assert.Equal(22m, (await host.PlanServicesAsync(s.Plan))[0].Patient);
+    }
+
+    [Fact]
+    public async Task An_upload_without_the_service_id_column_is_refused_with_its_row_errors()
+    {
+        var s = await host.CreatePlanAsync(body => body["lockSynchronization"] = true);
+        var workbook = await ExportAsync(s.Plan);
+        var header = workbook.GetSheetAt(0).GetRow(0);
+        header.RemoveCell(header.GetCell(header.LastCellNum - 1));
+
+        var (status, result) = await UploadAsync(workbook);
+
+        Assert.Equal(403, status);
+        Assert.Contains("Row 2: the ServiceName is required.", result.GetProperty("error").GetProperty("message").GetString());
     }
 }

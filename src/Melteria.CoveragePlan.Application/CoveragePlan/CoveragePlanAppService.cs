@@ -177,7 +177,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 
     private bool NotValidPriceListOrder(CreateCovergePlanPriceList parent, CreateCovergePlanPriceList com, CreateCovergePlanPriceList lastCom)
     {
-        return (lastCom != null && (com == null || lastCom == null)) || (lastCom != null && parent == null);
+        return (lastCom != null && (com == null || lastCom == null)) || (com != null && parent == null);
     }
 
     private bool ArePriceListsChanged(CoveragePlanEntity entity, CreateUpdateCoveragePlanDto input)
@@ -208,7 +208,8 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
         if (plan1.PriceListId != plan2.PriceListId) return true;
 
         if (plan1.CoveragePercentage != plan2.CoveragePercentage ||
-            plan1.Percentage != plan2.Percentage)
+            plan1.Percentage != plan2.Percentage ||
+            plan1.IsIncrease != plan2.IsIncrease)
         {
             return true;
         }
@@ -232,7 +233,9 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
             var sg2 = plan2ServiceGroups.FirstOrDefault(sg => sg.ServiceGroupId == sg1.ServiceGroupId);
             return sg2 == null ||
                    sg1.CoveragePercentage != sg2.CoveragePercentage ||
-                   sg1.Percentage != sg2.Percentage;
+                   sg1.Percentage != sg2.Percentage ||
+                   sg1.IsIncrease != sg2.IsIncrease ||
+                   sg1.FixedPrice != sg2.FixedPrice;
         });
     }
 

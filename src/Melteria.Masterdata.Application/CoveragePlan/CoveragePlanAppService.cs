@@ -158,7 +158,8 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
         var createServicesResult = await _coveragePlanServiceManager.CreateManyAsync(priceListDataResult.Value.SerciceList, entity.Id);
         if (createServicesResult.IsFailed)
         {
-            return Result.Fail<CoveragePlanDto>(createServicesResult.Errors).ToResultDto();
+            throw new UserFriendlyException(createServicesResult.Errors.FirstOrDefault().ToString(),
+                logLevel: LogLevel.Warning);
         }
 
         if (input.Documents != null && input.Documents.Any())
@@ -270,7 +271,8 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 
         if (result.IsFailed)
         {
-            return Result.Fail<CoveragePlanDto>(result.Errors).ToResultDto();
+            throw new UserFriendlyException(result.Errors.FirstOrDefault().ToString(),
+                logLevel: LogLevel.Warning);
         }
 
         return Result.Ok(entity.ValueOrDefault.ToCoveragePlanDto()).ToResultDto();

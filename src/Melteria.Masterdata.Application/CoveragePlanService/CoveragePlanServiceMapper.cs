@@ -146,10 +146,13 @@ namespace Melteria.Masterdata.CoveragePlanService
                 PriceListName = source.Name,
                 CoveragePercentage = coveragePlanPriceList.CoveragePercentage,
                 Percentage = coveragePlanPriceList.Percentage,
+                IsIncrease = coveragePlanPriceList.IsIncrease,
                 ServiceGroups = coveragePlanPriceList.ServiceGroups.Select(s => new CreateUpdateCoveragePlanPriceListServiceGroupValueObjectArgs
                 {
                     ServiceGroupId = s.ServiceGroupId,
+                    IsIncrease = s.IsIncrease,
                     Percentage = s.Percentage,
+                    FixedPrice = s.FixedPrice,
                     CoveragePercentage = s.CoveragePercentage
                 }).ToList()
             };
@@ -178,6 +181,14 @@ namespace Melteria.Masterdata.CoveragePlanService
                 IsIncrease = source.IsIncrease,
                 Percentage = newPercentage,
                 CoveragePercentage = newCoveragePercentage,
+                ServiceGroups = source.ServiceGroups.Select(s => new CreateUpdateCoveragePlanPriceListServiceGroupValueObjectArgs
+                {
+                    ServiceGroupId = s.ServiceGroupId,
+                    IsIncrease = s.IsIncrease,
+                    Percentage = s.Percentage,
+                    FixedPrice = s.FixedPrice,
+                    CoveragePercentage = s.CoveragePercentage
+                }).ToList()
             };
         }
     }

@@ -89,7 +89,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
             CoveragePlanExcelHelper.ExportCoveragePlanToExcel(CoveragePlanMapper.ToCoveragePlanExcelWithPriceListsDto(coveragePlan.Value, coveragePlanServiceData), Localizer, fileName);
         }
 
-        var stream = new FileStream(fileName, System.IO.FileMode.Open);
+        var stream = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose);
         return new RemoteStreamContent(stream, $"data.xlsx");
     }
 

@@ -25,7 +25,7 @@ namespace Melteria.Masterdata.CoveragePlan
             string term)
         {
             var queryable = (await _coveragePlanManager.GetQueryableAsync()).Value;
-            queryable = queryable.Where(x => x.Name.Trim().ToLower().Contains(term.Trim().ToLower()));
+            queryable = queryable.Where(x => x.Name.Trim().ToLower().Contains((term ?? string.Empty).Trim().ToLower()));
 
             var lookupQuery = queryable.Select(x => new SelectTwoDto<Guid>(x.Id)
             {

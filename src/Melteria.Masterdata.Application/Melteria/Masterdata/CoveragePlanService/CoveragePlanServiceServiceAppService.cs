@@ -32,7 +32,9 @@ public class CoveragePlanServiceAppService(
     }
     public async Task<ResultDto<CoveragePlanServiceDto>> GetByServiceAndCoveragePlanIdAsync(Guid serviceId , Guid coveraegPlanId)
     {
-        Result<CoveragePlanServiceEntity> result = await (await _coveragePlanServiceManager.GetQueryableAsync()).Value.FirstOrDefaultAsync(x => x.Service.Id == serviceId && x.CoveragePlan.Id == coveraegPlanId);
+        Result<CoveragePlanServiceEntity> result = await (await _coveragePlanServiceManager.GetQueryableAsync()).Value.FirstOrDefaultAsync(x => x.Service.Id == serviceId && x.CoveragePlan.Id == coveraegPlanId) is { } entity
+            ? entity
+            : Result.Fail<CoveragePlanServiceEntity>(L["ErrorCode:Masterdata:411", "CoveragePlanService", "ServiceId"]);
         return result.IsFailed ? Result.Fail<CoveragePlanServiceDto>(result.Errors).ToResultDto() : Result.Ok(CoveragePlanServiceMapper.ToCoveragePlanServiceDto(result.Value)).ToResultDto();
     }
     public async Task<ResultDto<CoveragePlanServiceDto>> CreateAsync(CreateUpdateCoveragePlanServiceDto input)
@@ -56,7 +58,9 @@ public class CoveragePlanServiceAppService(
     {
         foreach (var item in input)
         {
-            await CreateAsync(item);
+            var result = await CreateAsync(item);
+            if (result.IsFailed)
+                return Result.Fail(result.Errors).ToResultDto();
         }
         return Result.Ok().ToResultDto();
     }
@@ -144,6 +148,7 @@ public class CoveragePlanServiceAppService(
        Result.Ok(await (await _coveragePlanServiceManager.GetQueryableAsync()).Value.AnyAsync(c => c.CoveragePlan.Id == coveragePlanId && c.Service.Id == serviceId)).ToResultDto();
     public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>> GetNamesForAutoCompleteByCoveragePlanIdAsync(Guid coveragePlanId, string term)
     {
+        term ??= string.Empty;
         var query = (await _coveragePlanServiceManager.GetQueryableAsync()).Value
              .Where(x => x.CoveragePlan.Id == coveragePlanId && (x.Service.Name.Trim().ToLower().Contains(term.Trim().ToLower())
                                                                || (!string.IsNullOrWhiteSpace(x.Service.SecondaryLanguageName) && x.Service.SecondaryLanguageName.Trim().ToLower().Contains(term.Trim().ToLower()))));

@@ -138,7 +138,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
             }
 
             if (row.TryGetValue(Localizer["ServiceName"], out var serviceName) && serviceName != null &&
-                Guid.TryParse(row[Localizer["Id"]].ToString(), out var serviceId))
+                row.TryGetValue(Localizer["Id"], out var id) && Guid.TryParse(id?.ToString(), out var serviceId))
             {
                 var name = serviceName.ToString();
                 if (!existingServiceIdsSet.Contains(serviceId))

@@ -25,6 +25,11 @@ namespace Melteria.Masterdata.CoveragePlan.EventHandlers
             {
                 Logger.LogInformation("Coverage Plan Service Deleted {service}", nameof(CoveragePlanDeletedEventHandler));
             }
+            else
+            {
+                Logger.LogCritical("Error while deleting the coverage plan services: {errors}", deletedResult.Errors);
+                return;
+            }
 
             await _distributedEventBus.PublishAsync(
                new CoveragePlanChangedDistributedEto

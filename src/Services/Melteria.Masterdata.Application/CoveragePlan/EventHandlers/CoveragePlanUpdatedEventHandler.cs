@@ -11,7 +11,7 @@ using Volo.Abp.Uow;
 
 namespace Melteria.Masterdata.CoveragePlan.EventHandlers
 {
-    public class CoveragePlanUpdatedEventHandler : LocalEventHandlerBase<CoveragePlanManyDeletedEventHandler, CoveragePlanUpdatedEto>
+    public class CoveragePlanUpdatedEventHandler : LocalEventHandlerBase<CoveragePlanUpdatedEventHandler, CoveragePlanUpdatedEto>
     {
         private CoveragePlanManager _coveragePlanManager => LazyServiceProvider.LazyGetRequiredService<CoveragePlanManager>();
 

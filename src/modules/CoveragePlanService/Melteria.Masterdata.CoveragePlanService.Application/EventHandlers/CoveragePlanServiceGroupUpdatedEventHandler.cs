@@ -123,6 +123,10 @@ public class CoveragePlanServiceGroupUpdatedEventHandler : LocalEventHandlerBase
         {
             Logger.LogInformation("Coverage Plan Services Updated {service}", nameof(CoveragePlanServiceGroupUpdatedEventHandler));
         }
+        else
+        {
+            Logger.LogCritical("Error while updating the coverage plan services: {errors}", result.Errors);
+        }
     }
 
     private CoveragePlanPriceListValueObject? GetPriceList(CoveragePlan.CoveragePlanEntity entity, Guid priceListId)

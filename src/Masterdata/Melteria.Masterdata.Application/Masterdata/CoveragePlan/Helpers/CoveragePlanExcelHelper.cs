@@ -217,7 +217,7 @@ public static class CoveragePlanExcelHelper
     
     public static List<Dictionary<string, object>> ParseCoveragePlanXlsxFile(this Stream fileStream, IStringLocalizer localizer, bool withServiceId = false)
     {
-        var workbook = new XSSFWorkbook(fileStream);
+        using var workbook = new XSSFWorkbook(fileStream);
         if (workbook.NumberOfSheets > 2)
         {
             throw new UserFriendlyException(localizer["ErrorCode:Masterdata:424"], logLevel: LogLevel.Warning);

@@ -49,7 +49,7 @@ namespace Melteria.Masterdata.CoveragePlan
 
 
             var query = (await _coveragePlanManager.GetQueryableAsync()).Value;
-            query = query.Where(x => ((x.Active &&
+            query = query.Where(x => ((
                                        x.InsuranceProvider
                                            .InsuranceProviderId == providerId) &&
                                       (x.Active ||
