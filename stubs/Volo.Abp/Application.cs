@@ -56,7 +56,9 @@ namespace Volo.Abp.Application.Dtos
     public class LimitedResultRequestDto : IValidatableObject
     {
         public static int DefaultMaxResultCount { get; set; } = 10;
-        public static int MaxMaxResultCount { get; set; } = 1000;
+        private static readonly AsyncLocal<int?> maxMaxResultCount = new();
+
+        public static int MaxMaxResultCount { get => maxMaxResultCount.Value ?? 1000; set => maxMaxResultCount.Value = value; }
 
         [Range(1, int.MaxValue)]
         public virtual int MaxResultCount { get; set; } = DefaultMaxResultCount;

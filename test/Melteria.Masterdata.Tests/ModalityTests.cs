@@ -119,6 +119,8 @@ public class ModalityTests(HostFixture host)
         Assert.Equal(new[] { "Code", "Name", "Common Name", "Group" }, Enumerable.Range(0, 4).Select(i => sheet.GetRow(0).GetCell(i).StringCellValue));
         Assert.Equal(2, sheet.LastRowNum);
         Assert.Equal($"{place.Prefix} Branch", sheet.GetRow(1).GetCell(17).StringCellValue);
+        Assert.Equal(500, (await host.SendRawAsync(HttpMethod.Post, $"{Api}/export", new { sorting = "NoSuchColumn" })).Status);
+        Assert.Equal(400, (await host.SendRawAsync(HttpMethod.Get, $"{Api}?MaxResultCount=1001")).Status);
     }
 
     [Fact]

@@ -46,6 +46,10 @@ public class ModalityProcedureScheduleAppService : ApplicationService, IModality
     public async Task<ResultDto<ModalityProcedureScheduleDto>> GetAsync(Guid id)
     {
         var result = await _manager.GetAsync(id);
+        if (result.IsFailed)
+        {
+            return FluentResults.Result.Fail<ModalityProcedureScheduleDto>(result.Errors).ToResultDto();
+        }
         var schedule = result.Value.ToModalityProcedureScheduleDto();
         return FluentResults.Result.Ok(schedule).ToResultDto();
     }
@@ -115,6 +119,10 @@ public class ModalityProcedureScheduleAppService : ApplicationService, IModality
     public async Task<ResultDto<ModalityProcedureScheduleDto>> UpdateAsync(Guid id, CreateUpdateModalityProcedureScheduleDto input)
     {
         var entityResult = await _manager.GetAsync(id);
+        if (entityResult.IsFailed)
+        {
+            return FluentResults.Result.Fail<ModalityProcedureScheduleDto>(entityResult.Errors).ToResultDto();
+        }
         var entity = entityResult.Value;
         var result = await _manager.UpdateAsync(entity, input.ToUpdateModalityProcedureScheduleArgs());
 
@@ -139,7 +147,12 @@ public class ModalityProcedureScheduleAppService : ApplicationService, IModality
     /// cref="ResultDto"/> indicating whether the deletion was successful or if an error occurred.</returns>
     public async Task<ResultDto> DeleteAsync(Guid id)
     {
-        var entity = (await _manager.GetAsync(id)).Value;
+        var entityResult = await _manager.GetAsync(id);
+        if (entityResult.IsFailed)
+        {
+            return FluentResults.Result.Fail(entityResult.Errors).ToResultDto();
+        }
+        var entity = entityResult.Value;
         var result = await _manager.DeleteAsync(id);
         if (result.IsFailed)
         {
@@ -168,7 +181,7 @@ public class ModalityProcedureScheduleAppService : ApplicationService, IModality
 
         modalityProcedureSchedules.ExportModalityProcedureSchedulesToExcel(exportFilePath, _localizer);
 
-        return new RemoteStreamContent(new FileStream(exportFilePath, FileMode.Open), "procedure-schedule.xlsx");
+        return new RemoteStreamContent(new FileStream(exportFilePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "procedure-schedule.xlsx");
     }
 
     /// <summary>
@@ -250,7 +263,7 @@ public class ModalityProcedureScheduleAppService : ApplicationService, IModality
     private static double ParseDouble(object? value)
     {
         return double.TryParse(value?.ToString(), System.Globalization.NumberStyles.Any,
-            System.Globalization.CultureInfo.InvariantCulture, out var parsed) ? parsed : 0;
+            System.Globalization.CultureInfo.InvariantCulture, out var parsed) ? parsed : double.NaN;
     }
 
     private static TimeSpan ParseTime(object? value)

@@ -114,7 +114,7 @@ public class ModalityPerformerScheduleAppService
         var items = (await AsyncExecuter.ToListAsync(filteredQuery)).Select(x => x.ToModalityPerformerScheduleDto()).ToList();
         var filePath = Path.GetTempPath() + Guid.NewGuid() + ".xlsx";
         items.ExportModalityPerformerSchedulesToExcel(filePath, _localizer);
-        return new RemoteStreamContent(new FileStream(filePath, FileMode.Open), "performer-schedule.xlsx");
+        return new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "performer-schedule.xlsx");
     }
 
     public async Task<ResultDto> UploadAsync(Guid modalityId, IRemoteStreamContent excelSheet)

@@ -110,7 +110,7 @@ public class ModalityServiceAppService : ApplicationService, IModalityServiceApp
         LimitedResultRequestDto.MaxMaxResultCount = 1000;
         string filePath = Path.GetTempPath() + Guid.NewGuid().ToString() + ".xlsx";
         data.Items.ExportModalityServicesToExcel(services,filePath,_localizer);
-        return new RemoteStreamContent(new FileStream(filePath, FileMode.Open), "data.xlsx");
+        return new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "data.xlsx");
     }
 
     #endregion
@@ -160,15 +160,21 @@ public class ModalityServiceAppService : ApplicationService, IModalityServiceApp
 
             if (existingService != null)
             {
-                UpdateModalityService(existingService, row);
-                CheckIfServiceIsDuplicated(servicesToAddOrUpdate, existingService);
-                servicesToAddOrUpdate.Add(existingService);
+                lock (servicesToAddOrUpdate)
+                {
+                    UpdateModalityService(existingService, row);
+                    CheckIfServiceIsDuplicated(servicesToAddOrUpdate, existingService);
+                    servicesToAddOrUpdate.Add(existingService);
+                }
             }
             else if (existingServiceDictionary.TryGetValue(serviceId, out var serviceEntity))
             {
                 var newModalityService = CreateModalityService(modalityEntity, serviceEntity, row);
-                CheckIfServiceIsDuplicated(servicesToAddOrUpdate, newModalityService);
-                servicesToAddOrUpdate.Add(newModalityService);
+                lock (servicesToAddOrUpdate)
+                {
+                    CheckIfServiceIsDuplicated(servicesToAddOrUpdate, newModalityService);
+                    servicesToAddOrUpdate.Add(newModalityService);
+                }
             }
         });
 
@@ -292,7 +298,7 @@ public class ModalityServiceAppService : ApplicationService, IModalityServiceApp
 
     private void CheckIfServiceIsDuplicated(ConcurrentBag<ModalityServiceEntity> servicesToAddOrUpdate, ModalityServiceEntity entity)
     {
-        if (servicesToAddOrUpdate.Contains(entity))
+        if (servicesToAddOrUpdate.Any(s => s.Service.Id == entity.Service.Id))
         {
             throw new UserFriendlyException(_localizer["CannotImportDuplicateServices"],
                    logLevel: LogLevel.Warning);

@@ -42,6 +42,7 @@ namespace Melteria.Masterdata.Room.EventHandler
             {
                 Logger.LogCritical("Unable to Update Modality Room Rooms, The Following Errors were Detected: {errors}, Room: {Room}, Handler: {handler}",
                     result.Errors, nameof(RoomUpdatedEventHandler), nameof(HandleEventAsync));
+                return;
             }
 
             Logger.LogInformation("Modality Room Rooms Value Object Updated {Room}",

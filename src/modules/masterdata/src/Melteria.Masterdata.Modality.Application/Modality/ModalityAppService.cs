@@ -172,7 +172,7 @@ public class ModalityAppService : MasterdataAppService<ModalityGetListDto, Modal
         var exportModalities = items.Items.Select(m => m.ToModalityExportDto()).ToList();
         ExcelHelper.ExportListToExcel<ModalityExportDto>(exportModalities, Localizer, filePath, ExcludedColumns);
 
-        return new RemoteStreamContent(new FileStream(filePath, FileMode.Open), "ModalityData.xlsx");
+        return new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "ModalityData.xlsx");
     }
 
     public async Task<ResultDto<List<ModalityDto>>> GetListByModalityGroupAsync(List<Guid> modalityGroupIds)
