@@ -217,6 +217,30 @@ public class MainPriceListTests(HostFixture host)
     }
 
     [Fact]
+    public async Task An_upload_naming_one_new_service_twice_is_refused_and_adds_nothing()
+    {
+        var prefix = Unique();
+        var priceList = await CreatePriceListAsync(prefix);
+        var services = await CreateServicesAsync(prefix, "A", "B", "C");
+        await AddAsync(priceList, services[0], 100);
+        await AddAsync(priceList, services[2], 100);
+        var workbook = await ExportAsync(priceList);
+        foreach (var rowIndex in new[] { 3, 4 })
+        {
+            var row = workbook.GetSheetAt(0).GetRow(rowIndex);
+            row.CreateCell(0).SetCellValue(prefix);
+            row.CreateCell(1).SetCellValue($"{prefix} B");
+            row.CreateCell(2).SetCellValue(60);
+            row.CreateCell(3).SetCellValue(50);
+        }
+
+        var (status, body) = await host.UploadRawAsync($"{Api}/upload", workbook);
+
+        Assert.Equal((403, "The sheet holds the same service more than once."), (status, body.GetProperty("error").GetProperty("message").GetString()));
+        Assert.Equal(2, (await ListAsync(priceList)).GetArrayLength());
+    }
+
+    [Fact]
     public async Task An_upload_naming_an_unknown_service_answers_403_with_its_text_and_changes_no_price()
     {
         var prefix = Unique();

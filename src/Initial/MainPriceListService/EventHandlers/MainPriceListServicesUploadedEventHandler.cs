@@ -6,6 +6,7 @@ using Melteria.Masterdata.Args.MainPriceListService;
 using Melteria.Masterdata.CoveragePlan;
 using Melteria.Masterdata.CoveragePlanService;
 using Melteria.Masterdata.LocalEventArgs.MainPriceListService;
+using Volo.Abp;
 using Volo.Abp.Guids;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -136,6 +137,8 @@ public class MainPriceListServicesUploadedEventHandler : LocalEventHandlerBase<M
         if (updatedResult.IsSuccess)
             Logger.LogInformation("Coverage Plan Price List Service Updated {service}", 
                 nameof(MainPriceListServicesUploadedEventHandler));
+        else
+            throw new AbpException($"Failed inserting Coverage Plan Service in {nameof(MainPriceListServicesUploadedEventHandler)}, Error {string.Join(", ", updatedResult.Errors)}");
     }
 
     private List<CoveragePlanServiceEntity> GetCoveragePlanServiceEntity(CoveragePlanEntity coveragePlan, CoveragePlanPriceListValueObject priceList, IReadOnlyCollection<MainPriceListServiceEntity> services)

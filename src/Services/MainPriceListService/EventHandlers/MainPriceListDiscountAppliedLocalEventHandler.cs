@@ -25,6 +25,10 @@ namespace Melteria.Masterdata.MainPriceListService.EventHandlers
             {
                 Logger.LogInformation("Coverage Plan Service Price List Value Object Updated {service}", nameof(MainPriceListDiscountAppliedLocalEventHandler));
             }
+            else
+            {
+                Logger.LogCritical("Error while applying the discount to the coverage plan services: {errors}", result.Errors);
+            }
 
         }
 

@@ -25,6 +25,10 @@ namespace Melteria.Masterdata.MainPriceListService.EventHandlers
             {
                 Logger.LogInformation("Coverage Plan Service Price List Value Object Updated {service}", nameof(MainPriceListRaiseAppliedLocalEventHandler));
             }
+            else
+            {
+                Logger.LogCritical("Error while raising the coverage plan service prices: {errors}", result.Errors);
+            }
 
         }
 

@@ -43,6 +43,7 @@ namespace Melteria.Masterdata.MainPriceListService.EventHandlers
             if (coveragePlanQueryable.IsFailed)
             {
                 Logger.LogCritical("Error while getting coverage plan query: {serviceId}", coveragePlanQueryable.Errors);
+                return;
             }
 
             var coveragePlanList = coveragePlanQueryable.Value.Where(x => (
@@ -82,6 +83,10 @@ namespace Melteria.Masterdata.MainPriceListService.EventHandlers
             if (result.IsSuccess)
             {
                 Logger.LogInformation("Coverage Plan Price List Service  Added {service}", nameof(MainPriceListServiceAddedLocalEventHandler));
+            }
+            else
+            {
+                Logger.LogCritical("Error while adding the coverage plan price list services: {errors}", result.Errors);
             }
 
 

@@ -239,7 +239,7 @@ namespace Melteria.Masterdata.MainPriceListService
 
             string filePath = Path.GetTempPath() + Guid.NewGuid().ToString() + ".xlsx";
             MainPriceListExcelHelper.ExportMainPriceListServicesToExcel(data.Items, servicesData, filePath, _localizer);
-            RemoteStreamContent result = new RemoteStreamContent(new FileStream(filePath, FileMode.Open), "data.xlsx");
+            RemoteStreamContent result = new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "data.xlsx");
 
             return result;
         }
@@ -283,9 +283,12 @@ namespace Melteria.Masterdata.MainPriceListService
 
                 if (existingService != null)
                 {
-                    UpdateMainPriceListService(existingService, row);
-                    CheckIfServiceIsDuplicated(servicesToAddOrUpdate, existingService);
-                    servicesToAddOrUpdate.Add(existingService);
+                    lock (servicesToAddOrUpdate)
+                    {
+                        UpdateMainPriceListService(existingService, row);
+                        CheckIfServiceIsDuplicated(servicesToAddOrUpdate, existingService);
+                        servicesToAddOrUpdate.Add(existingService);
+                    }
                 }
                 else
                 {
@@ -294,8 +297,11 @@ namespace Melteria.Masterdata.MainPriceListService
                     if (serviceEntity is not null)
                     {
                         var mainPriceListService = CreateMainPriceListService(mainPriceListEntity, serviceEntity, row);
-                        CheckIfServiceIsDuplicated(servicesToAddOrUpdate, mainPriceListService);
-                        servicesToAddOrUpdate.Add(mainPriceListService);
+                        lock (servicesToAddOrUpdate)
+                        {
+                            CheckIfServiceIsDuplicated(servicesToAddOrUpdate, mainPriceListService);
+                            servicesToAddOrUpdate.Add(mainPriceListService);
+                        }
                     }
                 }
             });
@@ -308,7 +314,7 @@ namespace Melteria.Masterdata.MainPriceListService
 
         private void CheckIfServiceIsDuplicated(ConcurrentBag<MainPriceListServiceEntity> servicesToAddOrUpdate, MainPriceListServiceEntity entity)
         {
-            if (servicesToAddOrUpdate.Contains(entity))
+            if (servicesToAddOrUpdate.Any(s => s.Service.Id == entity.Service.Id))
                 throw new UserFriendlyException(_localizer["CannotImportDuplicateServices"]);
         }
 
@@ -381,27 +387,27 @@ namespace Melteria.Masterdata.MainPriceListService
             if (sorting.Contains("serviceHISCode", StringComparison.OrdinalIgnoreCase))
             {
                 // Replace serviceHISCode with Service.HISCode
-                return sorting.Replace("serviceHISCode", "Service.HISCode", StringComparison.OrdinalIgnoreCase);
+                sorting = sorting.Replace("serviceHISCode", "Service.HISCode", StringComparison.OrdinalIgnoreCase);
             }
 
             if (sorting.Contains("serviceName", StringComparison.OrdinalIgnoreCase))
             {
                 // Replace serviceName with Service.Name
-                return sorting.Replace("serviceName", "Service.Name", StringComparison.OrdinalIgnoreCase);
+                sorting = sorting.Replace("serviceName", "Service.Name", StringComparison.OrdinalIgnoreCase);
             }
             if (sorting.Contains("serviceCode", StringComparison.OrdinalIgnoreCase))
             {
                 // Replace serviceCode with Service.Code
-                return sorting.Replace("serviceCode", "Service.Code", StringComparison.OrdinalIgnoreCase);
+                sorting = sorting.Replace("serviceCode", "Service.Code", StringComparison.OrdinalIgnoreCase);
             }
 
             if (sorting.Contains("serviceType", StringComparison.OrdinalIgnoreCase))
             {
                 // Replace "serviceType" with "Service.ServiceType"
-                return sorting.Replace("serviceType", "Service.ServiceType", StringComparison.OrdinalIgnoreCase);
+                sorting = sorting.Replace("serviceType", "Service.ServiceType", StringComparison.OrdinalIgnoreCase);
             }
 
-            return sorting; // If no replacements are needed, return the sorting as is
+            return sorting; // The sorting with every alias replaced
         }
     }
 }

@@ -29,6 +29,11 @@ public class MainPriceListAppService : MasterdataAppService<MainPriceListGetList
     {
         var queryResult = await _mainPriceListManager.GetAsync(id);
 
+        if (queryResult.IsFailed)
+        {
+            return Result.Fail<MainPriceListDto>(queryResult.Errors).ToResultDto();
+        }
+
         var dto = queryResult.Value.ToMainPriceListDto();
 
         return Result.Ok(dto).ToResultDto();
@@ -131,7 +136,14 @@ public class MainPriceListAppService : MasterdataAppService<MainPriceListGetList
 
     public async Task<ResultDto<MainPriceListDto>> UpdateAsync(Guid id, CreateUpdateMainPriceListDto input)
     {
-        var entity = (await _mainPriceListManager.GetAsync(id)).Value;
+        var entityResult = await _mainPriceListManager.GetAsync(id);
+
+        if (entityResult.IsFailed)
+        {
+            return Result.Fail<MainPriceListDto>(entityResult.Errors).ToResultDto();
+        }
+
+        var entity = entityResult.Value;
 
         var args = new UpdateMainPriceListArgs
         {
@@ -153,7 +165,14 @@ public class MainPriceListAppService : MasterdataAppService<MainPriceListGetList
 
     public async Task<ResultDto> DeactivateMainPriceListAsync(Guid id)
     {
-        var entity = (await _mainPriceListManager.GetAsync(id)).Value;
+        var entityResult = await _mainPriceListManager.GetAsync(id);
+
+        if (entityResult.IsFailed)
+        {
+            return Result.Fail(entityResult.Errors).ToResultDto();
+        }
+
+        var entity = entityResult.Value;
 
         var result = await _mainPriceListManager.DeactivateMainPriceListAsync(entity);
 
@@ -167,7 +186,14 @@ public class MainPriceListAppService : MasterdataAppService<MainPriceListGetList
 
     public async Task<ResultDto> ActivateMainPriceListAsync(Guid id)
     {
-        var entity = (await _mainPriceListManager.GetAsync(id)).Value;
+        var entityResult = await _mainPriceListManager.GetAsync(id);
+
+        if (entityResult.IsFailed)
+        {
+            return Result.Fail(entityResult.Errors).ToResultDto();
+        }
+
+        var entity = entityResult.Value;
 
         var result = await _mainPriceListManager.ActivateMainPriceListAsync(entity);
 
