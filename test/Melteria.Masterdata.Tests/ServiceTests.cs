@@ -234,6 +234,32 @@ public class ServiceTests(HostFixture host)
         Assert.Equal(refs.Group, created.GetProperty("serviceGroup").GetProperty("id").GetGuid());
     }
 
+    [Fact]
+    public async Task Two_uploaded_rows_with_one_new_service_name_are_refused()
+    {
+        var prefix = Unique();
+        var refs = await CreateLookupsAsync(prefix);
+        await CreateAsync($"{prefix} D1", refs);
+        await CreateAsync($"{prefix} D2", refs);
+        var workbook = await ExportAsync($"{prefix} D");
+        var sheet = workbook.GetSheetAt(0);
+        foreach (var rowIndex in new[] { 3, 4 })
+        {
+            var row = sheet.GetRow(rowIndex);
+            for (var column = 0; column < 30; column++)
+            {
+                row.CreateCell(column).SetCellValue(sheet.GetRow(1).GetCell(column).StringCellValue);
+            }
+            row.GetCell(0).SetCellValue($"{prefix} N{rowIndex}");
+            row.GetCell(2).SetCellValue($"{prefix} Twice");
+        }
+
+        var (status, body) = await UploadAsync(workbook);
+
+        Assert.Equal((403, "The sheet holds the same service more than once."), (status, body.GetProperty("error").GetProperty("message").GetString()));
+        Assert.Equal(0, (await ListAsync($"{prefix} Twice")).GetArrayLength());
+    }
+
     [Theory]
     [InlineData(2, "", "A row has no known service name.")]
     [InlineData(16, "No such group", "A row has no known service group.")]

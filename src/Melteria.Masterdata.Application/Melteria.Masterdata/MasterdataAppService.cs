@@ -43,7 +43,7 @@ public abstract class MasterdataAppService<T, TDto> : ApplicationService
 
         items.Value.Items.ExportListToExcel(Localizer, filePath, ExcludedColumns);
 
-        var stream = new FileStream(filePath, FileMode.Open);
+        var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose);
 
         return new RemoteStreamContent(stream, "data.xlsx");
     }

@@ -22,6 +22,12 @@ public class ServiceDeletedLocalEventHandler :
         {
             var result = await _mainPriceListServiceManager.DeleteMainPriceListsServiceAsync(eventData.ServiceId);
 
+            if (result.IsFailed)
+            {
+                Logger.LogCritical("Unable to Delete Main Price Lists' Service, The Following Errors were Detected: {errors}", result.Errors);
+                return;
+            }
+
             if (result.IsSuccess)
                 Logger.LogInformation("Main Price Lists' Service Name Deleted Successfully, Service : {service}, Method : {method}",
                                        nameof(ServiceDeletedLocalEventHandler),

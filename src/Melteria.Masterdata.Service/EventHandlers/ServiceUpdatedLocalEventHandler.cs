@@ -96,6 +96,7 @@ public class ServiceUpdatedLocalEventHandler :
                                coveragePlanResult.Errors,
                                nameof(ServiceUpdatedLocalEventHandler),
                                nameof(HandleEventAsync));
+            return;
         }
 
         Logger.LogInformation("Coverage Plan Services Updated {service}",
@@ -119,6 +120,7 @@ public class ServiceUpdatedLocalEventHandler :
                                modalityResult.Errors,
                                nameof(ServiceUpdatedLocalEventHandler),
                                nameof(HandleEventAsync));
+            return;
         }
 
         Logger.LogInformation("Modality Service Services Value Object Updated {service}",

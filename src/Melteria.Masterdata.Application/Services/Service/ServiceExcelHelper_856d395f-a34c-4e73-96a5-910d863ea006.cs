@@ -143,7 +143,7 @@ namespace Melteria.Masterdata.Service
 
         public static List<Dictionary<string, object?>> ParseServiceXlsxFile(this Stream fileStream)
         {
-            var workbook = new XSSFWorkbook(fileStream);
+            using var workbook = new XSSFWorkbook(fileStream);
             var sheet = workbook.GetSheetAt(0);
 
             const int headerRowIndex = 0;
@@ -159,7 +159,7 @@ namespace Melteria.Masterdata.Service
                 var row = sheet.GetRow(i);
                 if (row == null) continue;
                 var rowData = new Dictionary<string, object?>();
-                for (int j = 0; j <= lastHeaderCellIndex; j++)
+                for (int j = 0; j < lastHeaderCellIndex; j++)
                 {
                     if (sheet.IsColumnHidden(j))
                     {

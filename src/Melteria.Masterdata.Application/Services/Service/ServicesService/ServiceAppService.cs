@@ -101,6 +101,7 @@ namespace Melteria.Masterdata.Service
 
         public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>> GetServicesForAutoCompleteAsync(string term)
         {
+            term ??= string.Empty;
             var query = (await _serviceManager.GetQueryableAsync()).Value;
 
             var items = await query.Where(t => t.Name.Trim().ToLower().Contains(term.Trim().ToLower()) ||
@@ -338,7 +339,7 @@ namespace Melteria.Masterdata.Service
                 filePath,
                 _localizer);
 
-            return new RemoteStreamContent(new FileStream(filePath, FileMode.Open), "data.xlsx");
+            return new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "data.xlsx");
         }
 
         public async Task<ResultDto> UploadAsync(IRemoteStreamContent excelSheet)
@@ -535,7 +536,7 @@ namespace Melteria.Masterdata.Service
 
         private void CheckIfServiceIsDuplicated(List<ServiceEntity> servicesToAddOrUpdate, ServiceEntity entity)
         {
-            if (servicesToAddOrUpdate.Contains(entity))
+            if (servicesToAddOrUpdate.Any(s => s.Name == entity.Name))
                 throw new UserFriendlyException(_localizer["CannotImportDuplicateServices"]);
         }
 

@@ -129,7 +129,7 @@ public static class ExcelHelper
 
             string cellValue = value switch
             {
-                IEnumerable<object> collection => string.Join(", ", collection),
+                IEnumerable collection and not string => string.Join(", ", collection.Cast<object>()),
                 _ => value?.ToString() ?? ""
             };
 
@@ -161,7 +161,7 @@ public static class ExcelHelper
     }
     public static List<Dictionary<string, object?>> ParseXlsxFile(this Stream fileStream)
     {
-        XSSFWorkbook xssfWorkbook = new XSSFWorkbook(fileStream);
+        using XSSFWorkbook xssfWorkbook = new XSSFWorkbook(fileStream);
         ISheet sheetAt = xssfWorkbook.GetSheetAt(0);
         int columnHeadingRowIndex = 0;
         int num = 1;
@@ -178,7 +178,7 @@ public static class ExcelHelper
             }
 
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            for (int j = 0; j <= lastCellNum; j++)
+            for (int j = 0; j < lastCellNum; j++)
             {
                 // Check and unhide the column if it is hidden
                 if (sheetAt.IsColumnHidden(j))

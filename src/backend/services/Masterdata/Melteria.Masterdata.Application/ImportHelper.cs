@@ -8,7 +8,7 @@ public static class ImportHelper
 {
     public static List<Dictionary<string, object?>> ParseXlsxFile(Stream fileStream)
     {
-        XSSFWorkbook workbook = new XSSFWorkbook(fileStream);
+        using XSSFWorkbook workbook = new XSSFWorkbook(fileStream);
         ISheet sheet = workbook.GetSheetAt(0);
         int headerRowIndex = 5;
         int dataStartRowIndex = 6;
