@@ -55,9 +55,9 @@ namespace Melteria.Masterdata.CoveragePlan
                     (input.ParentCoveragePlan != null &&
                      p.Id == input.ParentCoveragePlan.PriceListId) ||                                     // parent
                     (input.ComplementaryCoveragePlan != null &&
-                     p.Id == input.ComplementaryCoveragePlan.PriceListId) ||                               // Zusatz
+                     p.Id == input.ComplementaryCoveragePlan.PriceListId) ||                               // complementary
                     (input.LastComplementaryCoveragePlan != null &&
-                     p.Id == input.LastComplementaryCoveragePlan.PriceListId)).ToList();                   // letzter Zusatz
+                     p.Id == input.LastComplementaryCoveragePlan.PriceListId)).ToList();                   // last complementary
         }
 
         public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>> GetActiveCoveragePlansSelectList(Guid providerId, string term)

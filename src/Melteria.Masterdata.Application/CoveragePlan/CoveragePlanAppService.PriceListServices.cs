@@ -131,7 +131,7 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
         var priceListIds = currentServicesList.Where(s => s.MainPriceList != null).Select(s => s.MainPriceList.Id).Distinct().ToList();
         var basePrices = await (await _mainPriceListServiceManager.GetQueryableAsync()).Value.Where(s => priceListIds.Contains(s.MainPriceList.Id))
             .ToDictionaryAsync(s => (s.MainPriceList.Id, s.Service.Id), s => s.ServicePrice);
-        var result = new[] { input.ParentCoveragePlan, input.ComplementaryCoveragePlan, input.LastComplementaryCoveragePlan }
+        return new[] { input.ParentCoveragePlan, input.ComplementaryCoveragePlan, input.LastComplementaryCoveragePlan }
             .Where(plan => plan != null)
             .SelectMany(plan => currentServicesList.Where(s => s.MainPriceList != null && s.MainPriceList.Id == plan.PriceListId)
                 .Select(service =>
@@ -171,8 +171,6 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 
                     return service;
                 })).ToList();
-
-        return result;
     }
 
     private bool NotValidPriceListOrder(CreateCovergePlanPriceList parent, CreateCovergePlanPriceList com, CreateCovergePlanPriceList lastCom)
@@ -228,14 +226,14 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
             return true;
         }
 
-        return plan1.ServiceGroups.Any(sg1 =>
+        return plan1.ServiceGroups.Any(currentGroup =>
         {
-            var sg2 = plan2ServiceGroups.FirstOrDefault(sg => sg.ServiceGroupId == sg1.ServiceGroupId);
-            return sg2 == null ||
-                   sg1.CoveragePercentage != sg2.CoveragePercentage ||
-                   sg1.Percentage != sg2.Percentage ||
-                   sg1.IsIncrease != sg2.IsIncrease ||
-                   sg1.FixedPrice != sg2.FixedPrice;
+            var inputGroup = plan2ServiceGroups.FirstOrDefault(sg => sg.ServiceGroupId == currentGroup.ServiceGroupId);
+            return inputGroup == null ||
+                   currentGroup.CoveragePercentage != inputGroup.CoveragePercentage ||
+                   currentGroup.Percentage != inputGroup.Percentage ||
+                   currentGroup.IsIncrease != inputGroup.IsIncrease ||
+                   currentGroup.FixedPrice != inputGroup.FixedPrice;
         });
     }
 

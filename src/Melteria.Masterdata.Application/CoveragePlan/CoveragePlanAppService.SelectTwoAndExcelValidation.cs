@@ -35,14 +35,14 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
     public async Task<ResultDto<PagedResultSelectDto<SelectTwoDto<Guid>>>>
         GetSelectTwoListByProviderAndServiceAsync(Guid providerId, Guid serviceId)
     {
-        var coveragePlanServices =
+        var coveragePlanIdsResult =
             await _coveragePlanServiceManager.GetCoveragePlanIdsByServiceIdAsync(serviceId);
 
         var query = (await _coveragePlanManager.GetQueryableAsync()).Value;
 
         query = query.Where(x =>
             x.InsuranceProvider.InsuranceProviderId == providerId &&
-            coveragePlanServices.Value.Contains(x.Id));
+            coveragePlanIdsResult.Value.Contains(x.Id));
 
         var result = query.Select(x => new SelectTwoDto<Guid>()
         {

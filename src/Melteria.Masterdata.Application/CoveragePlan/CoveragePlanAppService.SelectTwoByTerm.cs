@@ -27,7 +27,7 @@ namespace Melteria.Masterdata.CoveragePlan
             var queryable = (await _coveragePlanManager.GetQueryableAsync()).Value;
             queryable = queryable.Where(x => x.Name.Trim().ToLower().Contains((term ?? string.Empty).Trim().ToLower()));
 
-            var lookupQuery = queryable.Select(x => new SelectTwoDto<Guid>(x.Id)
+            var lookupItems = queryable.Select(x => new SelectTwoDto<Guid>(x.Id)
             {
                 Text = x.Name,
                 SecondaryText = x.SecondaryLanguageName
@@ -35,8 +35,8 @@ namespace Melteria.Masterdata.CoveragePlan
 
             var result = new PagedResultSelectDto<SelectTwoDto<Guid>>
             {
-                Results = lookupQuery,
-                TotalCount = lookupQuery.Count
+                Results = lookupItems,
+                TotalCount = lookupItems.Count
             };
             return Result.Ok(result).ToResultDto();
         }
@@ -55,7 +55,7 @@ namespace Melteria.Masterdata.CoveragePlan
                 &&
                 x.Name.Trim().ToLower().Contains(term.Trim().ToLower()));
 
-            var lookupQuery = queryable.Select(x => new SelectTwoDto<Guid>(x.Id)
+            var lookupItems = queryable.Select(x => new SelectTwoDto<Guid>(x.Id)
             {
                 Text = x.Name,
                 SecondaryText = x.SecondaryLanguageName
@@ -63,8 +63,8 @@ namespace Melteria.Masterdata.CoveragePlan
 
             var result = new PagedResultSelectDto<SelectTwoDto<Guid>>
             {
-                Results = lookupQuery,
-                TotalCount = lookupQuery.Count
+                Results = lookupItems,
+                TotalCount = lookupItems.Count
             };
             return Result.Ok(result).ToResultDto();
         }

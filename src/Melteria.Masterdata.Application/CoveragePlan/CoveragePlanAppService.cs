@@ -89,11 +89,11 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 
         filteredQuery = filteredQuery.ApplyPaging(input.SkipCount, input.MaxResultCount);
 
-        var coveragePlanEntities = await AsyncExecuter.ToListAsync(filteredQuery);
+        var coveragePlanLogs = await AsyncExecuter.ToListAsync(filteredQuery);
 
         PagedResultDto<CoveragePlanLogDto> pagedResultDto = new PagedResultDto<CoveragePlanLogDto>
         {
-            Items = coveragePlanEntities.Select(x => x.ToCoveragePlanLogDto()).ToList(),
+            Items = coveragePlanLogs.Select(x => x.ToCoveragePlanLogDto()).ToList(),
             TotalCount = totalCount
         };
 
@@ -164,9 +164,9 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 
         if (input.Documents != null && input.Documents.Any())
         {
-            var args2 = input.Documents.Select(x => CoveragePlanDocumentValueObject.Create(x.ProviderId, createdEntity.Value.Id, x.Text, x.Description, x.Required, x.Document)).ToList();
+            var documents = input.Documents.Select(x => CoveragePlanDocumentValueObject.Create(x.ProviderId, createdEntity.Value.Id, x.Text, x.Description, x.Required, x.Document)).ToList();
 
-            createdEntity.Value.AddCoveragePlanDocuments(args2);
+            createdEntity.Value.AddCoveragePlanDocuments(documents);
         }
 
         return Result.Ok(createdEntity.ValueOrDefault.ToCoveragePlanDto()).ToResultDto();
@@ -243,14 +243,14 @@ public partial class CoveragePlanAppService : ApplicationService, ICoveragePlanA
 		
         if (input.Documents != null && input.Documents.Any())
         {
-            var args2 = input.Documents.Select(x => CoveragePlanDocumentValueObject.Create(x.ProviderId,
+            var documents = input.Documents.Select(x => CoveragePlanDocumentValueObject.Create(x.ProviderId,
 															coveragePlanEntity.Id,
 															x.Text,
 															x.Description,
 															x.Required,
                                                             x.Document)).ToList();
 
-            coveragePlanEntity.AddCoveragePlanDocuments(args2);
+            coveragePlanEntity.AddCoveragePlanDocuments(documents);
         }
         else
         {

@@ -36,37 +36,37 @@ public static class CoveragePlanExcelHelper
                 errorFont.Color = IndexedColors.Red.Index;
                 errorStyle.SetFont(errorFont);
 
-                var sheet1 = excelWorkbook.CreateSheet("Coverage Plan Services");
+                var coveragePlanServicesSheet = excelWorkbook.CreateSheet("Coverage Plan Services");
                 // Header row
-                CreateHeaderRow(coveragePlanExcelDtoProperties, localizer, sheet1, true);
+                CreateHeaderRow(coveragePlanExcelDtoProperties, localizer, coveragePlanServicesSheet, true);
 
-                sheet1.CreateFreezePane(0, 1, 0, 1);
+                coveragePlanServicesSheet.CreateFreezePane(0, 1, 0, 1);
 
                 // Data rows
-                CreateDataRows(coveragePlanData, coveragePlanExcelDtoProperties, sheet1, true, serviceCount, errorStyle);
+                CreateDataRows(coveragePlanData, coveragePlanExcelDtoProperties, coveragePlanServicesSheet, true, serviceCount, errorStyle);
 
-                sheet1.SetColumnHidden(coveragePlanExcelDtoProperties.Length, true);
+                coveragePlanServicesSheet.SetColumnHidden(coveragePlanExcelDtoProperties.Length, true);
 
 
-                var sheet2 = excelWorkbook.CreateSheet("Services");
-                sheet2.ProtectSheet("test");
+                var servicesSheet = excelWorkbook.CreateSheet("Services");
+                servicesSheet.ProtectSheet("test");
                 // Header row
-                CreateHeaderRow(exportServiceToExcelDtoProperties, localizer, sheet2);
+                CreateHeaderRow(exportServiceToExcelDtoProperties, localizer, servicesSheet);
 
-                sheet2.CreateFreezePane(0, 1, 0, 1);
+                servicesSheet.CreateFreezePane(0, 1, 0, 1);
 
                 // Data rows
-                CreateDataRows(services, exportServiceToExcelDtoProperties, sheet2);
+                CreateDataRows(services, exportServiceToExcelDtoProperties, servicesSheet);
 
-                var firstRowIndex = sheet1.LastRowNum + 1;
-                var lastRowIndex = sheet1.LastRowNum * 2;
+                var firstRowIndex = coveragePlanServicesSheet.LastRowNum + 1;
+                var lastRowIndex = coveragePlanServicesSheet.LastRowNum * 2;
                 int serviceNameIndex = Array.FindIndex(coveragePlanExcelDtoProperties, p => p.Name == nameof(CoveragePlanExcelDto.ServiceName));;
                 for (int i = firstRowIndex; i <= lastRowIndex; i++)
                 {
-                    var row = sheet1.CreateRow(i);
+                    var row = coveragePlanServicesSheet.CreateRow(i);
                     var cell = row.CreateCell(coveragePlanExcelDtoProperties.Length);
                     cell.SetCellFormula($"TEXT(VLOOKUP(D{i + 1},'Services'!A1:B{serviceCount},2,0), \"@\")");
-                    ApplyErrorConditionalFormattingToColumnServiceName(sheet1, i, serviceNameIndex, coveragePlanExcelDtoProperties.Length, errorStyle);
+                    ApplyErrorConditionalFormattingToColumnServiceName(coveragePlanServicesSheet, i, serviceNameIndex, coveragePlanExcelDtoProperties.Length, errorStyle);
                 }
 
                 excelWorkbook.Write(fileStream, false);
@@ -112,10 +112,10 @@ public static class CoveragePlanExcelHelper
     static void CreateHeaderRow(
         PropertyInfo[] properties,
         IStringLocalizer localizer,
-        ISheet sheet1,
+        ISheet sheet,
         bool withServiceId = false)
     {
-        var headerRow = sheet1.CreateRow(0);
+        var headerRow = sheet.CreateRow(0);
         for (int i = 0; i < properties.Length; i++)
         {
             headerRow.CreateCell(i).SetCellValue(localizer[properties[i].Name]);

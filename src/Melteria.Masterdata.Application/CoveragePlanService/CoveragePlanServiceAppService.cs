@@ -50,8 +50,8 @@ public class CoveragePlanServiceAppService(
             return Result.Fail<CoveragePlanServiceDto>(serviceResult.Errors).ToResultDto();
         args.Service = CoveragePlanServiceMapper.ToCreateUpdateCoveragePlanServiceValueObjectArgs(serviceResult.Value);
 
-        var coveragePlanSkipData = CoveragePlanServiceEntity.Create(args);
-        var result = await _coveragePlanServiceManager.CreateAsync(coveragePlanSkipData);
+        var coveragePlanServiceEntity = CoveragePlanServiceEntity.Create(args);
+        var result = await _coveragePlanServiceManager.CreateAsync(coveragePlanServiceEntity);
         return result.IsFailed ? Result.Fail<CoveragePlanServiceDto>(result.Errors).ToResultDto() : Result.Ok(CoveragePlanServiceMapper.ToCoveragePlanServiceDto(result.ValueOrDefault)).ToResultDto();
     }
     public async Task<ResultDto> CreateManyAsync(List<CreateUpdateCoveragePlanServiceDto> input)

@@ -100,7 +100,7 @@ namespace Melteria.Masterdata.CoveragePlanService
 
         public static CreateUpdateCoveragePlanServiceValueObjectArgs ToCreateUpdateCoveragePlanServiceValueObjectArgs(this ServiceEntity source)
         {
-            var result = new CreateUpdateCoveragePlanServiceValueObjectArgs
+            return new CreateUpdateCoveragePlanServiceValueObjectArgs
             {
                 ServiceId = source.Id,
                 ServiceCode = source.Code,
@@ -113,7 +113,6 @@ namespace Melteria.Masterdata.CoveragePlanService
                 RequireLTRT = source.RequireLTRT,
                 RequiredPerformaingPhyscian = source.RequiredPerformaingPhyscian,
             };
-            return result;
         }
 
         public static UpdateCoveragePlanServiceArgs ToUpdateCoveragePlanServiceArgs(this CreateUpdateCoveragePlanServiceDto source)

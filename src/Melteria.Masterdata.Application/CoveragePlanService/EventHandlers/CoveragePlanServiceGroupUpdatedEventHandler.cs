@@ -71,25 +71,25 @@ public class CoveragePlanServiceGroupUpdatedEventHandler : LocalEventHandlerBase
 
         foreach (CoveragePlanServiceEntity coveragePlanService in coveragePlanServices)
         {
-            CoveragePlanPriceListValueObject? cp = GetPriceList(coveragePlans.First(c => c.Id == coveragePlanService.CoveragePlan.Id), coveragePlanService.MainPriceList.Id);
+            CoveragePlanPriceListValueObject? priceList = GetPriceList(coveragePlans.First(c => c.Id == coveragePlanService.CoveragePlan.Id), coveragePlanService.MainPriceList.Id);
 
-            if (cp == null)
+            if (priceList == null)
             {
                 continue;
             }
 
-            MainPriceListServiceEntity pl = mainPriceListServices.First(s => s.MainPriceList.Id == coveragePlanService.MainPriceList.Id &&
-                                                                             s.Service.Id == coveragePlanService.Service.Id);
+            MainPriceListServiceEntity mainPriceListService = mainPriceListServices.First(s => s.MainPriceList.Id == coveragePlanService.MainPriceList.Id &&
+                                                                                               s.Service.Id == coveragePlanService.Service.Id);
 
-            decimal coveragePercentage = cp.CoveragePercentage;
-            decimal percentage         = cp.Percentage;
-            var isIncrease             = cp.IsIncrease;
+            decimal coveragePercentage = priceList.CoveragePercentage;
+            decimal percentage         = priceList.Percentage;
+            var isIncrease             = priceList.IsIncrease;
             decimal fixedPrice         = 0;
 
-            if (cp.ServiceGroups.Any(s => s.ServiceGroupId == coveragePlanService.Service.ServiceGroupId))
+            if (priceList.ServiceGroups.Any(s => s.ServiceGroupId == coveragePlanService.Service.ServiceGroupId))
             {
-                CoveragePlanPriceListServiceGroupValueObject serviceGroup = cp.ServiceGroups.First(s => s.ServiceGroupId ==
-                                                                                                        coveragePlanService.Service.ServiceGroupId);
+                CoveragePlanPriceListServiceGroupValueObject serviceGroup = priceList.ServiceGroups.First(s => s.ServiceGroupId ==
+                                                                                                               coveragePlanService.Service.ServiceGroupId);
 
                 coveragePercentage = serviceGroup.CoveragePercentage;
                 percentage         = serviceGroup.Percentage;
@@ -102,8 +102,8 @@ public class CoveragePlanServiceGroupUpdatedEventHandler : LocalEventHandlerBase
 
             (decimal patientPrice, decimal insuranceCoveragePrice, decimal servicePrice, decimal servicePriceDeposit, decimal patientPercentage) =
                 _coveragePlanServiceManager.CalculateServicePrices(
-                                                                   pl.ServicePrice,
-                                                                   pl.Deposit,
+                                                                   mainPriceListService.ServicePrice,
+                                                                   mainPriceListService.Deposit,
                                                                    percentage,
                                                                    coveragePercentage,
                                                                    isIncrease,
