@@ -162,39 +162,39 @@ public static class ExcelHelper
     public static List<Dictionary<string, object?>> ParseXlsxFile(this Stream fileStream)
     {
         using XSSFWorkbook xssfWorkbook = new XSSFWorkbook(fileStream);
-        ISheet sheetAt = xssfWorkbook.GetSheetAt(0);
+        ISheet sheet = xssfWorkbook.GetSheetAt(0);
         int columnHeadingRowIndex = 0;
-        int num = 1;
-        IRow row = sheetAt.GetRow(columnHeadingRowIndex);
-        short lastCellNum = row.LastCellNum;
-        int lastRowNum = sheetAt.LastRowNum;
-        List<Dictionary<string, object>> list2 = new List<Dictionary<string, object>>();
-        for (int i = num; i <= lastRowNum; i++)
+        int startRowIndex = 1;
+        IRow headerRow = sheet.GetRow(columnHeadingRowIndex);
+        short lastCellNum = headerRow.LastCellNum;
+        int lastRowNum = sheet.LastRowNum;
+        List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
+        for (int i = startRowIndex; i <= lastRowNum; i++)
         {
-            IRow row2 = sheetAt.GetRow(i);
-            if (row2 == null)
+            IRow row = sheet.GetRow(i);
+            if (row == null)
             {
                 continue;
             }
 
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
+            Dictionary<string, object> rowData = new Dictionary<string, object>();
             for (int j = 0; j < lastCellNum; j++)
             {
                 // Check and unhide the column if it is hidden
-                if (sheetAt.IsColumnHidden(j))
+                if (sheet.IsColumnHidden(j))
                 {
-                    sheetAt.SetColumnHidden(j, false);
+                    sheet.SetColumnHidden(j, false);
                 }
 
-                object? cellValue = ExcelHelper.GetCellValue(row2.GetCell(j), xssfWorkbook) ?? "";
-                string text = ExcelHelper.GetHeaderCellValue(row.GetCell(j)) ?? "";
-                dictionary[text] = cellValue;
+                object? cellValue = ExcelHelper.GetCellValue(row.GetCell(j), xssfWorkbook) ?? "";
+                string headerTitle = ExcelHelper.GetHeaderCellValue(headerRow.GetCell(j)) ?? "";
+                rowData[headerTitle] = cellValue;
             }
 
-            list2.Add(dictionary);
+            rows.Add(rowData);
         }
 
-        return list2;
+        return rows;
     }
 
     internal static string? GetHeaderCellValue(ICell cell)

@@ -70,14 +70,12 @@ namespace Melteria.Masterdata.Provider
 
                     var portalDatas = branchData.PortalData.Select(portalData =>
                     {
-                        var portalValueObject = BranchPortalDataValueObject.Create(new CreateBranchPortaLDataArgs
+                        return BranchPortalDataValueObject.Create(new CreateBranchPortaLDataArgs
                         {
                             ProviderBranchPortalDataId = branchPortalDataEntity.Id,
                             UserName = portalData.UserName,
                             Password = portalData.Password
                         });
-
-                        return portalValueObject;
 
                     }).ToList();
 
@@ -189,12 +187,12 @@ namespace Melteria.Masterdata.Provider
             filteredQuery = filteredQuery.ApplyPaging(input.SkipCount, input.MaxResultCount);
 
 
-            var stateList = await AsyncExecuter.ToListAsync(filteredQuery);
+            var providerList = await AsyncExecuter.ToListAsync(filteredQuery);
 
 
             return Result.Ok(new PagedResultDto<ProviderDto>
             {
-                Items = stateList.Select(x => ForCaller(x.ToProviderDto())).ToList(),
+                Items = providerList.Select(x => ForCaller(x.ToProviderDto())).ToList(),
 
 
                 TotalCount = totalCount
@@ -353,14 +351,12 @@ namespace Melteria.Masterdata.Provider
 
                     var portalDatas = branchData.PortalData.Select(portalData =>
                     {
-                        var portalValueObject = BranchPortalDataValueObject.Create(new CreateBranchPortaLDataArgs
+                        return BranchPortalDataValueObject.Create(new CreateBranchPortaLDataArgs
                         {
                             ProviderBranchPortalDataId = branchPortalDataEntity.Id,
                             UserName = portalData.UserName,
                             Password = portalData.Password
                         });
-
-                        return portalValueObject;
 
                     }).ToList();
 
@@ -625,14 +621,14 @@ namespace Melteria.Masterdata.Provider
 
             filteredQuery = filteredQuery.Where(x => x.IsActive || useproviderIfDisabled == true || x.ShowInListIfNotActive);
 
-            var stateList = await filteredQuery.Select(x => new SelectTwoDto<Guid>(x.Id)
+            var providerList = await filteredQuery.Select(x => new SelectTwoDto<Guid>(x.Id)
             {
                 Text = x.Name,
                 SecondaryText = x.SecondaryLanguageName
 
             }).ToListAsync();
 
-            return Result.Ok(stateList).ToResultDto();
+            return Result.Ok(providerList).ToResultDto();
         }
         public async Task<ResultDto<ProviderDocumentsDto>> GetDocumentsByProviderIdAsync(Guid id)
         {

@@ -316,14 +316,14 @@ namespace Melteria.Masterdata.Service
 
             var genders = Enum.GetValues(typeof(GenderEnum)).Cast<GenderEnum>().Select(x => new ExportEnumToExcelBaseDto
             {
-                Id = (byte)(int)x,
-                Name = _localizer[$"{nameof(GenderEnum)}:{(byte)(int)x}"]
+                Id = (byte)x,
+                Name = _localizer[$"{nameof(GenderEnum)}:{(byte)x}"]
             }).ToList();
 
             var types = Enum.GetValues(typeof(ServiceTypeEnum)).Cast<ServiceTypeEnum>().Select(x => new ExportEnumToExcelBaseDto
             {
-                Id = (byte)(int)x,
-                Name = _localizer[$"{nameof(ServiceTypeEnum)}:{(byte)(int)x}"]
+                Id = (byte)x,
+                Name = _localizer[$"{nameof(ServiceTypeEnum)}:{(byte)x}"]
             }).ToList();
 
             LimitedResultRequestDto.MaxMaxResultCount = 1000;
@@ -464,9 +464,7 @@ namespace Melteria.Masterdata.Service
                 DefaultReportingTime = Convert.ToDecimal(row[_localizer["DefaultReportingTime"]])
             };
 
-            var entity = ServiceEntity.Create(newEntity);
-
-            return entity;
+            return ServiceEntity.Create(newEntity);
         }
 
         private async Task<ServiceEntity> UpdateServiceAsync(Melteria.Masterdata.BodyPart.BodyPartEntity bodyPart,
@@ -513,7 +511,7 @@ namespace Melteria.Masterdata.Service
                 ExamGender = (GenderEnum)Convert.ToByte(row[_localizer["ExamGenderId"]]),
                 RequireReportedReport = existingService.RequireReportedReport,
                 RequiresTechnician = existingService.RequiresTechnician,
-                ReportLevel = Convert.ToByte(row[_localizer["ServiceTypeId"]]) == 1 ?
+                ReportLevel = Convert.ToByte(row[_localizer["ServiceTypeId"]]) == (byte)ServiceTypeEnum.Radiology ?
                     (existingService.ReportLevel == null ? ReportStatusEnum.Interpreted : existingService.ReportLevel)
                     : null,
                 RequireVerifiedReport = Convert.ToBoolean(row[_localizer["RequireVerifiedReport"]]),
