@@ -319,8 +319,7 @@ public class BranchAppService(
             Logger.LogDebug($"AdditionalInfoValueObjectDeletedLocalEto Event Published");
         }
 
-        branch = await _branchManager.UpdateAsync(entity, updateArgs);
-        var branchEntity = branch;
+        var branchEntity = await _branchManager.UpdateAsync(entity, updateArgs);
 
         if (branchEntity.IsFailed)
             return Result.Fail<BranchDto>(branchEntity.Errors).ToResultDto();

@@ -85,21 +85,19 @@ public class RequestTypeAppService(
     public async Task<ResultDto<PagedResultDto<RequestTypeDto>>> GetListAsync(RequestTypeGetListDto input)
     {
 
-        var entityList = await _requestTypeManager.CreateFilteredQuery(input.ToRequestTypeCreateFilteredQueryArgs());
+        var queryResult = await _requestTypeManager.CreateFilteredQuery(input.ToRequestTypeCreateFilteredQueryArgs());
 
-        var filteredQuery = entityList.Value;
+        var filteredQuery = queryResult.Value;
 
         var totalCount = await AsyncExecuter.CountAsync(filteredQuery);
 
-        filteredQuery = filteredQuery = filteredQuery.ApplySorting(input.Sorting);
+        filteredQuery = filteredQuery.ApplySorting(input.Sorting);
 
         filteredQuery = filteredQuery.ApplyPaging(input.SkipCount, input.MaxResultCount);
 
         var entities = await AsyncExecuter.ToListAsync(filteredQuery);
 
-        var r = await _branchAppService.GetBranchesSelectTwoListAsync();
-
-        var branches = r;
+        var branches = await _branchAppService.GetBranchesSelectTwoListAsync();
             
         var dtos = new PagedResultDto<RequestTypeDto>
         {

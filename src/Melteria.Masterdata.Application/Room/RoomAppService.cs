@@ -44,11 +44,11 @@ namespace Melteria.Masterdata.Room
             var totalCount = await AsyncExecuter.CountAsync(filteredQuery);
             filteredQuery = filteredQuery.ApplySorting(input.Sorting);
             filteredQuery = filteredQuery.ApplyPaging(input.SkipCount, input.MaxResultCount);
-            var dtos = await AsyncExecuter.ToListAsync(filteredQuery);
+            var rooms = await AsyncExecuter.ToListAsync(filteredQuery);
 
             var result = new PagedResultDto<RoomDto>
             {
-                Items = dtos.Select(x => RoomMapper.ToRoomDto(x)).ToList(),
+                Items = rooms.Select(x => RoomMapper.ToRoomDto(x)).ToList(),
                 TotalCount = totalCount
             };
 
@@ -85,12 +85,12 @@ namespace Melteria.Masterdata.Room
             if (input.BranchId != null)
             {
                 var branchResultValue = await _branchManager.GetAsync(input.BranchId.Value);
-                var bran = branchResultValue.Value;
+                var branchEntity = branchResultValue.Value;
                 branch = new RoomValueObjectsArgs()
                 {
-                    Id = bran.Id,
-                    Code = bran.Code,
-                    Name = bran.Name
+                    Id = branchEntity.Id,
+                    Code = branchEntity.Code,
+                    Name = branchEntity.Name
                 };
             }
 
@@ -166,12 +166,12 @@ namespace Melteria.Masterdata.Room
             if (input.BranchId != null)
             {
                 var branchResultValue = await _branchManager.GetAsync(input.BranchId.Value);
-                var bran = branchResultValue.Value;
+                var branchEntity = branchResultValue.Value;
                 branch = new RoomValueObjectsArgs
                 {
-                    Id = bran.Id,
-                    Code = bran.Code,
-                    Name = bran.Name
+                    Id = branchEntity.Id,
+                    Code = branchEntity.Code,
+                    Name = branchEntity.Name
                 };
             }
 

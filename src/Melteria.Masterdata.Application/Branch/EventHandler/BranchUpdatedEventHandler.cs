@@ -28,10 +28,10 @@ namespace Melteria.Masterdata.Branch.EventHandler
         [UnitOfWork]
         public override async Task ProcessEventAsync(BranchUpdatedLocalEto eventData, string tenantName)
         {
-            var getRoomResult = await _branchManager.GetAsync(eventData.BranchId);
-            var room = getRoomResult.Value;
+            var getBranchResult = await _branchManager.GetAsync(eventData.BranchId);
+            var branch = getBranchResult.Value;
 
-            await _roomManager.UpdateRoomBranchAsync(room!.Id, room.Code, room.Name);
+            await _roomManager.UpdateRoomBranchAsync(branch!.Id, branch.Code, branch.Name);
             Logger.LogInformation("Room Branch Value Object Updated {service}", nameof(BranchUpdatedEventHandler));
 
             await _coveragePlanManager.UpdateCoveragePlanBranchValueObject(eventData.BranchId, eventData.BranchCode, eventData.BranchName, eventData.Active);
@@ -40,8 +40,8 @@ namespace Melteria.Masterdata.Branch.EventHandler
             var modalityValueObejctArgs = new ModalityValueObjectArgs()
             {
                 Id = eventData.BranchId,
-                Code = room.Code,
-                Name = room.Name
+                Code = branch.Code,
+                Name = branch.Name
             };
             var updateModalityBranchValueResult = await _modalityManager.UpdateBranchValueObjectAsync(modalityValueObejctArgs);
             if (updateModalityBranchValueResult.IsFailed)
@@ -54,17 +54,17 @@ namespace Melteria.Masterdata.Branch.EventHandler
             await _distributedEventBus.PublishAsync(new BranchUpdatedEto
             {
                 TenantId = eventData.TenantId,
-                Address = room.Address,
-                Code = room.Code,
-                Description = room.Description,
-                Id = room.Id,
-                IntegrationCode = room.IntegrationCode,
-                IsActive = room.IsActive,
-                Name = room.Name,
-                PacsRouterAEtitle = room.PacsRouterAEtitle,
-                PacsRouterLocalIP = room.PacsRouterLocalIPs.Select(x => x.PacsRouterLocalIP).ToList(),
-                PacsRouterRealIP = room.PacsRouterRealIPs.Select(x => x.PacsRouterRealIP).ToList(),
-                SecondaryLanguageName = room.SecondaryLanguageName,
+                Address = branch.Address,
+                Code = branch.Code,
+                Description = branch.Description,
+                Id = branch.Id,
+                IntegrationCode = branch.IntegrationCode,
+                IsActive = branch.IsActive,
+                Name = branch.Name,
+                PacsRouterAEtitle = branch.PacsRouterAEtitle,
+                PacsRouterLocalIP = branch.PacsRouterLocalIPs.Select(x => x.PacsRouterLocalIP).ToList(),
+                PacsRouterRealIP = branch.PacsRouterRealIPs.Select(x => x.PacsRouterRealIP).ToList(),
+                SecondaryLanguageName = branch.SecondaryLanguageName,
 
                 CurrentUser = new CurrentUserEto(
             _currentUser.Id,
