@@ -239,9 +239,7 @@ namespace Melteria.Masterdata.MainPriceListService
 
             string filePath = Path.GetTempPath() + Guid.NewGuid().ToString() + ".xlsx";
             MainPriceListExcelHelper.ExportMainPriceListServicesToExcel(data.Items, servicesData, filePath, _localizer);
-            RemoteStreamContent result = new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "data.xlsx");
-
-            return result;
+            return new RemoteStreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose), "data.xlsx");
         }
 
         public async Task<ResultDto> UploadAsync(IRemoteStreamContent excelSheet)
@@ -264,9 +262,9 @@ namespace Melteria.Masterdata.MainPriceListService
 
             MainPriceListEntity mainPriceListEntity = result.ValueOrDefault;
 
-            Result<IQueryable<MainPriceListServiceEntity>> _ = await _mainPriceListServiceManager.GetQueryableAsync();
+            Result<IQueryable<MainPriceListServiceEntity>> mainPriceListServicesQueryResult = await _mainPriceListServiceManager.GetQueryableAsync();
 
-            var existingMainPriceListServices = _.Value.Where(s => s.MainPriceList.Id == mainPriceListEntity.Id).ToList();
+            var existingMainPriceListServices = mainPriceListServicesQueryResult.Value.Where(s => s.MainPriceList.Id == mainPriceListEntity.Id).ToList();
 
             var servicesToAddOrUpdate = new ConcurrentBag<MainPriceListServiceEntity>();
 

@@ -161,8 +161,8 @@ public class ModalityAppService : MasterdataAppService<ModalityGetListDto, Modal
         LimitedResultRequestDto.MaxMaxResultCount = int.MaxValue;
         input.MaxResultCount = int.MaxValue;
 
-        var query = await GetListAsync(input);
-        var items = query.Value;
+        var listResult = await GetListAsync(input);
+        var items = listResult.Value;
 
         LimitedResultRequestDto.MaxMaxResultCount = 1000;
 

@@ -131,16 +131,16 @@ public class ModalityServiceAppService : ApplicationService, IModalityServiceApp
         }
 
         //modality
-        var res3 = await _modalityManager.GetModalityByNameAsync(modalities.FirstOrDefault() ?? string.Empty);
-        if (res3.IsFailed)
+        var modalityResult = await _modalityManager.GetModalityByNameAsync(modalities.FirstOrDefault() ?? string.Empty);
+        if (modalityResult.IsFailed)
         {
-            return Result.Fail(res3.Errors).ToResultDto();
+            return Result.Fail(modalityResult.Errors).ToResultDto();
         }
-        ModalityEntity modalityEntity = res3.ValueOrDefault;
+        ModalityEntity modalityEntity = modalityResult.ValueOrDefault;
 
         //FetchServices
-        var checkingResult = await _modalityServiceManager.GetQueryableAsync();
-        List<ModalityServiceEntity> existingModalityServices = checkingResult.Value.Where(s => s.Modality.Id == modalityEntity.Id).ToList();
+        var modalityServicesQueryResult = await _modalityServiceManager.GetQueryableAsync();
+        List<ModalityServiceEntity> existingModalityServices = modalityServicesQueryResult.Value.Where(s => s.Modality.Id == modalityEntity.Id).ToList();
 
         ConcurrentBag<ModalityServiceEntity> servicesToAddOrUpdate = new();
         var existingServiceDictionary = await (await _serviceManager.GetQueryableAsync()).Value.ToDictionaryAsync(s => s.Id, s => s);
@@ -222,11 +222,11 @@ public class ModalityServiceAppService : ApplicationService, IModalityServiceApp
             return Result.Fail<List<Guid>>(queryable.Errors).ToResultDto();
         }
 
-        var modalityIds = await queryable.Value
+        var serviceIds = await queryable.Value
                 .Where(x => x.Modality.Id == modalityId)
                 .Select(x => x.Service.Id).ToListAsync();
 
-        return Result.Ok(modalityIds).ToResultDto();
+        return Result.Ok(serviceIds).ToResultDto();
     }
 
     public async Task<ResultDto<List<ModalityServiceDto>?>> GetRoomServicesAsync(Guid roomId)
@@ -343,13 +343,13 @@ public class ModalityServiceAppService : ApplicationService, IModalityServiceApp
             return Result.Ok(new List<Guid>()).ToResultDto();
         }
 
-        var queryable2 = await _modalityManager.GetQueryableAsync();
-        if (queryable2.IsFailed)
+        var modalityQueryResult = await _modalityManager.GetQueryableAsync();
+        if (modalityQueryResult.IsFailed)
         {
-            return Result.Fail<List<Guid>>(queryable2.Errors).ToResultDto();
+            return Result.Fail<List<Guid>>(modalityQueryResult.Errors).ToResultDto();
         }
 
-        var modalityGroupIds = await queryable2.Value
+        var modalityGroupIds = await modalityQueryResult.Value
                 .Where(x => modalityIds.Contains(x.Id))
                 .Select(x => x.Group.ModalityGroupId).Distinct()
                 .ToListAsync();

@@ -45,32 +45,32 @@ public static class ModalityServiceExcelHelper
         // Write the data rows to the "Modality" sheet
         var rowIndex = 1;
         var dataRowIndex = 1;
-        var skipRowIndex = services.Count + 1; 
+        var servicesCount = services.Count + 1; 
         // for modality sheet, we need to make it a bit easier on the user to know which services didn't match the one they provided
-        var incorrectModalities = services.Select(x => x.Name).ToArray();
+        var serviceNames = services.Select(x => x.Name).ToArray();
         var errorStyle = workbook.CreateCellStyle();
         var font = workbook.CreateFont();
         font.Color = IndexedColors.Red.Index;
         errorStyle.SetFont(font);
         foreach (var item in modalityData)
         {
-            WriteModalityDataRow(modalitySheet, rowIndex++, item, skipRowIndex, errorStyle);
+            WriteModalityDataRow(modalitySheet, rowIndex++, item, servicesCount, errorStyle);
         }
 
         // Hide Services ID column
                 modalitySheet.SetColumnHidden(3, true);
 
-        var endRowSecondLang = modalitySheet.LastRowNum * 2;
+        var lastLookupRowIndex = modalitySheet.LastRowNum * 2;
         // Populate the Services sheet and add lookup cells in the modality sheet
         foreach (var service in services)
         {
             servicesSheet.WriteDataRow(dataRowIndex++, service);
         }
 
-        for (var i = rowIndex; i <= endRowSecondLang; i++)
+        for (var i = rowIndex; i <= lastLookupRowIndex; i++)
         {
             var row = modalitySheet.CreateRow(i);
-            row.CreateCell(3).SetCellFormula($"VLOOKUP(B{i + 1},'Services'!A1:B{skipRowIndex},2,0)");
+            row.CreateCell(3).SetCellFormula($"VLOOKUP(B{i + 1},'Services'!A1:B{servicesCount},2,0)");
             modalitySheet.ApplyErrorConditionalFormattingToColumn(rowIndex: i, sourceCol: 1, targetCol: 3, errorStyle);
         }
 

@@ -123,10 +123,10 @@ namespace Melteria.Masterdata.MainPriceListService.EventHandlers
         }
 
 
-        private CoveragePlanPriceListValueObject? GetPriceList(CoveragePlanEntity entity, Guid pricePlanId)
+        private CoveragePlanPriceListValueObject? GetPriceList(CoveragePlanEntity entity, Guid priceListId)
         {
             var priceLists = new CoveragePlanPriceListValueObject[] { entity.ParentCoveragePlan, entity.ComplementaryCoveragePlan, entity.LastComplementaryCoveragePlan };
-            return priceLists.FirstOrDefault(plan => plan?.PriceListId == pricePlanId);
+            return priceLists.FirstOrDefault(priceList => priceList?.PriceListId == priceListId);
         }
 
         private CreateUpdateCoveragePlanValueObjectArgs ToCreateCoveragePlanValueObjectArgs(CoveragePlanEntity coveragePlan)

@@ -65,9 +65,9 @@ public class ModalityUpdatedLocalEventHandler
 
     protected override Dictionary<string, string> GetScopeInformation(ModalityUpdatedLocalEto eventData)
     {
-        var principal = base.GetScopeInformation(eventData);
-        principal.Add("TenantId", eventData.TenantId.ToString());
-        principal.Add("ModalityId", eventData.ModalityId.ToString());
-        return principal;
+        var scope = base.GetScopeInformation(eventData);
+        scope.Add("TenantId", eventData.TenantId.ToString());
+        scope.Add("ModalityId", eventData.ModalityId.ToString());
+        return scope;
     }
 }
