@@ -48,12 +48,12 @@ namespace Melteria.Masterdata.BodyPart
             var bodyPartEntities = await AsyncExecuter.ToListAsync(filteredQuery);
 
 
-            var pagedResultTo = new PagedResultDto<BodyPartDto>
+            var pagedResult = new PagedResultDto<BodyPartDto>
             {
                 Items = bodyPartEntities.Select(x => x.ToBodyPartDto()).ToList(),
                 TotalCount = totalCount
             };
-            return Result.Ok(pagedResultTo).ToResultDto();
+            return Result.Ok(pagedResult).ToResultDto();
         }
 
         public async Task<ResultDto<List<SelectTwoDto<Guid>>>> GetBodyPartsSelectTwoListAsync()

@@ -55,15 +55,13 @@ namespace Melteria.Masterdata.CallCenter
             var query = (await _repository.GetQueryableAsync())
                 .Where(x => x.CallReasonId == callReasonId);
 
-            var items = await query
+            return await query
                 .Select(c => new SelectTwoDto<Guid>
                 {
                     Id = c.Id,
                     Text = c.Text
                 })
                 .ToListAsync();
-
-            return items;
         }
 
         public async Task<CallSubReasonDto> CreateAsync(CreateUpdateCallSubReasonDto input)

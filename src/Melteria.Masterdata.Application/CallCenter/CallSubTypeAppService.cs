@@ -59,14 +59,13 @@ namespace Melteria.Masterdata.CallCenter
         {
             var query = await _repository.GetQueryableAsync();
 
-            var result = await query.Where(c => c.CallTypeId == callTypeId)
+            return await query.Where(c => c.CallTypeId == callTypeId)
                 .Select(c => new SelectTwoDto<Guid>
                 {
                     Id = c.Id,
                     Text = c.Text
                 })
                 .ToListAsync();
-            return result;
         }
 
         public async Task<CallSubTypeDto> CreateAsync(CreateUpdateCallSubTypeDto input)

@@ -25,8 +25,7 @@ namespace Melteria.Masterdata.CallCenter
         public async Task<CallTypeDto> GetAsync(Guid id)
         {
             var entity = await _repository.GetAsync(id);
-            var dto = ToDto(entity);
-            return dto;
+            return ToDto(entity);
         }
 
         public async Task<PagedResultDto<CallTypeDto>> GetListAsync(CallTypeGetListDto input)
@@ -54,14 +53,13 @@ namespace Melteria.Masterdata.CallCenter
         {
             var query = await _repository.GetQueryableAsync();
 
-            var result = await query
+            return await query
                 .Select(c => new SelectTwoDto<Guid>
                 {
                     Id = c.Id,
                     Text = c.Text
                 })
                 .ToListAsync();
-            return result;
         }
 
         public async Task<CallTypeDto> CreateAsync(CreateUpdateCallTypeDto input)
@@ -72,8 +70,7 @@ namespace Melteria.Masterdata.CallCenter
                 input.Comment
             );
             var created = await _repository.InsertAsync(entity);
-            var dto = ToDto(created);
-            return dto;
+            return ToDto(created);
         }
 
         public async Task<CallTypeDto> UpdateAsync(Guid id, CreateUpdateCallTypeDto input)
@@ -83,8 +80,7 @@ namespace Melteria.Masterdata.CallCenter
             entity.SetComment(input.Comment);
 
             var updated = await _repository.UpdateAsync(entity);
-            var dto = ToDto(updated);
-            return dto;
+            return ToDto(updated);
         }
 
         public async Task DeleteAsync(Guid id)

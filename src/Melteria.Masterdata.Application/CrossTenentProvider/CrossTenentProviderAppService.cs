@@ -31,18 +31,18 @@ public class CrossTenentProviderAppService : ApplicationService, ICrossTenentPro
 
         var result = await AsyncExecuter.ToListAsync(filteredQuery);
 
-        var pResult = new PagedResultDto<CrossTenentProviderDto>();
-        pResult.Items = result.Select(x => x.ToCrossTenentProviderDto()).ToList();
-        pResult.TotalCount = totalCount;
+        var pagedResult = new PagedResultDto<CrossTenentProviderDto>();
+        pagedResult.Items = result.Select(x => x.ToCrossTenentProviderDto()).ToList();
+        pagedResult.TotalCount = totalCount;
 
-        return Result.Ok(pResult).ToResultDto();
+        return Result.Ok(pagedResult).ToResultDto();
     }
 
     public async Task<ResultDto<CrossTenentProviderDto>> CreateAsync(CreateUpdateCrossTenentProviderDto input)
     {
-        var creator = CrossTenentProviderEntity.Create(input.ToCreateCrossTenentProviderArgs(GuidGenerator.Create()));
+        var entity = CrossTenentProviderEntity.Create(input.ToCreateCrossTenentProviderArgs(GuidGenerator.Create()));
 
-        var createResult = await _crossTenentProviderManager.CreateAsync(creator);
+        var createResult = await _crossTenentProviderManager.CreateAsync(entity);
 
         if (createResult.IsFailed)
         {

@@ -25,9 +25,9 @@ public class CurrencyAppService : MasterdataAppService<CurrencyGetListDto, Curre
 
     public async Task<ResultDto<CurrencyDto>> GetAsync(Guid id)
     {
-        var res = await _currencyManager.GetAsync(id);
+        var result = await _currencyManager.GetAsync(id);
 
-        var dto = res.Value.ToCurrencyDto();
+        var dto = result.Value.ToCurrencyDto();
 
         return Result.Ok(dto).ToResultDto();
     }
@@ -44,11 +44,11 @@ public class CurrencyAppService : MasterdataAppService<CurrencyGetListDto, Curre
 
         var result =  await AsyncExecuter.ToListAsync(filteredQuery);
 
-        var pResult=new PagedResultDto<CurrencyDto>();
-        pResult.Items = result.Select(x => x.ToCurrencyDto()).ToList();
-        pResult.TotalCount = totalCount;
+        var pagedResult=new PagedResultDto<CurrencyDto>();
+        pagedResult.Items = result.Select(x => x.ToCurrencyDto()).ToList();
+        pagedResult.TotalCount = totalCount;
 
-        return Result.Ok(pResult).ToResultDto();
+        return Result.Ok(pagedResult).ToResultDto();
     }
 
     public async Task<ResultDto<List<Masterdata.PagedResultToSelectTwo.SelectTwoDto<Guid>>>> GetCurrenciesSelectTwoListAsync()
@@ -74,31 +74,31 @@ public class CurrencyAppService : MasterdataAppService<CurrencyGetListDto, Curre
                 IsActive = input.IsActive
             });
 
-        Result<CurrencyEntity> res =
+        Result<CurrencyEntity> createResult =
             await _currencyManager.CreateAsync(currency);
 
-        if (res.IsFailed)
+        if (createResult.IsFailed)
         {
-            return Result.Fail<CurrencyDto>(res.Errors).ToResultDto();
+            return Result.Fail<CurrencyDto>(createResult.Errors).ToResultDto();
         }
 
-        return Result.Ok(res!.ValueOrDefault.ToCurrencyDto()).ToResultDto();
+        return Result.Ok(createResult!.ValueOrDefault.ToCurrencyDto()).ToResultDto();
     }
 
     public async Task<ResultDto<CurrencyDto>> UpdateAsync(Guid id, CreateUpdateCurrencyDto input)
     {
-        var res =  await _currencyManager.GetAsync(id);
+        var getResult =  await _currencyManager.GetAsync(id);
 
-        var entity = res.Value;
+        var entity = getResult.Value;
 
-        var resUpdate = await _currencyManager.UpdateAsync(entity, input.ToUpdateCurrencyArgs());
+        var updateResult = await _currencyManager.UpdateAsync(entity, input.ToUpdateCurrencyArgs());
 
-        if (resUpdate.IsFailed)
+        if (updateResult.IsFailed)
         {
-            return Result.Fail<CurrencyDto>(resUpdate.Errors).ToResultDto();
+            return Result.Fail<CurrencyDto>(updateResult.Errors).ToResultDto();
         }
 
-        return Result.Ok(resUpdate.ValueOrDefault.ToCurrencyDto()).ToResultDto();
+        return Result.Ok(updateResult.ValueOrDefault.ToCurrencyDto()).ToResultDto();
     }
     public async Task<ResultDto> DeleteAsync(Guid id)
     {

@@ -33,17 +33,17 @@ namespace Melteria.Masterdata.IdentityType
 
     public override async Task<ResultDto<PagedResultDto<IdentityTypeDto>>> GetListAsync(IdentityTypeGetListDto input)
     {
-        var materialParameterTypeQueryable = (await _identityTypeManager.CreateFilteredQuery(input.ToIdentityTypeCreateFilteredQueryArgs())).Value;
+        var identityTypeQueryable = (await _identityTypeManager.CreateFilteredQuery(input.ToIdentityTypeCreateFilteredQueryArgs())).Value;
 
-        var totalCount = await AsyncExecuter.CountAsync(materialParameterTypeQueryable);
+        var totalCount = await AsyncExecuter.CountAsync(identityTypeQueryable);
 
-        materialParameterTypeQueryable = materialParameterTypeQueryable
+        identityTypeQueryable = identityTypeQueryable
             .ApplySorting(input.Sorting)
             .ApplyPaging(input.SkipCount, input.MaxResultCount);
-        var materialParameterTypes = await AsyncExecuter.ToListAsync(materialParameterTypeQueryable);
+        var identityTypes = await AsyncExecuter.ToListAsync(identityTypeQueryable);
 
         var result = new PagedResultDto<IdentityTypeDto>();
-        result.Items = materialParameterTypes.Select(x => x.ToIdentityTypeDto()).ToList();
+        result.Items = identityTypes.Select(x => x.ToIdentityTypeDto()).ToList();
         result.TotalCount = totalCount;
 
         return Result.Ok(result).ToResultDto();

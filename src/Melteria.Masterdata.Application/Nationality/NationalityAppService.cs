@@ -55,8 +55,8 @@ public class NationalityAppService : MasterdataAppService<NationalityGetListDto,
 
     public async Task<ResultDto<List<SelectTwoDto<Guid>>>> GetNationalitiesSelectTwoListAsync()
     {
-        var queryArgs = await _nationalityManager.GetQueryableAsync();
-        var queryable = queryArgs.Value;
+        var queryResult = await _nationalityManager.GetQueryableAsync();
+        var queryable = queryResult.Value;
 
         var result = await queryable.Select(c => new SelectTwoDto<Guid>(c.Id)
         {

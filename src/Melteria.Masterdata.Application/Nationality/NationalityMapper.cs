@@ -18,7 +18,7 @@ public static class NationalityMapper
     
     public static NationalityCreateFilteredQueryArgs ToNationalityCreateFilteredQueryArgs(this NationalityGetListDto source)
     {
-        var createfilter = new NationalityCreateFilteredQueryArgs
+        return new NationalityCreateFilteredQueryArgs
         {
           Code = source.Code,
           Name = source.Name,
@@ -26,13 +26,11 @@ public static class NationalityMapper
           Description = source.Description,
           IsActive = source.IsActive,
         };
-
-        return createfilter;
     }
     
      public static UpdateNationalityArgs ToUpdateNationalityArgs(this CreateUpdateNationalityDto source)
     {
-        var updateNationalityArgs = new UpdateNationalityArgs
+        return new UpdateNationalityArgs
         {
             Code = source.Code,
             Name = source.Name,
@@ -40,7 +38,5 @@ public static class NationalityMapper
             Description = source.Description,
             IsActive = source.IsActive,
         };
-
-        return updateNationalityArgs;
     }
 }

@@ -55,10 +55,10 @@ public class RefundReasonAppService : MasterdataAppService<RefundReasonGetListDt
 
     public async Task<RefundReasonDto> CreateAsync(CreateUpdateRefundReasonDto input)
     {
-        var employee =
+        var entity =
             RefundReasonEntity.Create(GuidGenerator.Create(), input.Text);
 
-        var result = await _repository.InsertAsync(employee);
+        var result = await _repository.InsertAsync(entity);
         return result.ToRefundReasonDto();
     }
 
@@ -79,8 +79,7 @@ public class RefundReasonAppService : MasterdataAppService<RefundReasonGetListDt
             Text = c.Text,
         });
 
-        var result = query.ToList();
-        return result;
+        return query.ToList();
     }
 
     public Task DeleteAsync(Guid id)

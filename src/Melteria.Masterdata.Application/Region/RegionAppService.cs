@@ -43,10 +43,10 @@ public class RegionAppService : MasterdataAppService<RegionGetListDto, RegionDto
         // apply pagination
         filteredQuery = filteredQuery.ApplyPaging(input.SkipCount, input.MaxResultCount);
 
-        List<RegionEntity>? queryResult1 = await AsyncExecuter.ToListAsync(filteredQuery);
+        List<RegionEntity>? regions = await AsyncExecuter.ToListAsync(filteredQuery);
         var dtos = new PagedResultDto<RegionDto>
         {
-            Items = queryResult1.Select(x => x.ToRegionDto()).ToList(),
+            Items = regions.Select(x => x.ToRegionDto()).ToList(),
             TotalCount = totalCount,
         };
         return Result.Ok(dtos).ToResultDto();
@@ -56,11 +56,11 @@ public class RegionAppService : MasterdataAppService<RegionGetListDto, RegionDto
     {
         var queryResult = await _regionManager.GetQueryableByCityIdAsync(cityId, null);
         var query = queryResult.Value;
-        var queryResult1 = await query.Select(t => new SelectTwoDto<Guid>(t.Id)
+        var items = await query.Select(t => new SelectTwoDto<Guid>(t.Id)
         {
             Text = t.RegionName,
         }).ToListAsync();
-        return Result.Ok(queryResult1).ToResultDto();
+        return Result.Ok(items).ToResultDto();
     }
 
     public async Task<ResultDto<RegionDto>> CreateAsync(CreateUpdateRegionDto input)

@@ -32,15 +32,15 @@ public class StateAppService : MasterdataAppService<StateGetListDto, StateDto>, 
 
     public override async Task<ResultDto<PagedResultDto<StateDto>>> GetListAsync(StateGetListDto input)
     {
-        var query = await _stateManager.GetQueryableByCountryIdAsync(input.CountryId, input.StateName);
+        var queryResult = await _stateManager.GetQueryableByCountryIdAsync(input.CountryId, input.StateName);
 
-        var result = query.Value;
+        var filteredQuery = queryResult.Value;
 
-        var totalCount = await AsyncExecuter.CountAsync(result);
-        result = result.ApplySorting(input.Sorting);
-        result = result.ApplyPaging(input.SkipCount, input.MaxResultCount);
+        var totalCount = await AsyncExecuter.CountAsync(filteredQuery);
+        filteredQuery = filteredQuery.ApplySorting(input.Sorting);
+        filteredQuery = filteredQuery.ApplyPaging(input.SkipCount, input.MaxResultCount);
 
-        var list = await AsyncExecuter.ToListAsync(result);
+        var list = await AsyncExecuter.ToListAsync(filteredQuery);
 
         var entityDtos = new PagedResultDto<StateDto>()
         {
@@ -53,11 +53,11 @@ public class StateAppService : MasterdataAppService<StateGetListDto, StateDto>, 
 
     public async Task<ResultDto<List<SelectTwoDto<Guid>>>> GetStatesSelectTwoListByCountryIdAsync(Guid countryId)
     {
-        var query = await _stateManager.GetQueryableByCountryIdAsync(countryId, null);
+        var queryResult = await _stateManager.GetQueryableByCountryIdAsync(countryId, null);
 
-        var result = query.Value;
+        var queryable = queryResult.Value;
 
-        var entityDto = await result.Select(t => new SelectTwoDto<Guid>(t.Id) { Text = t.StateName }).ToListAsync();
+        var entityDto = await queryable.Select(t => new SelectTwoDto<Guid>(t.Id) { Text = t.StateName }).ToListAsync();
 
         return Result.Ok(entityDto).ToResultDto();
     }

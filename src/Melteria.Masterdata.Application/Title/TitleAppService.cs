@@ -50,11 +50,11 @@ public class TitleAppService : MasterdataAppService<TitleGetListDto, TitleDto>, 
        var titlesResult = await _titleManager.GetQueryableAsync();
        var titles = titlesResult.Value;
 
-       var res = await titles
+       var result = await titles
            .Select(c => new SelectTwoDto<Guid>(c.Id) { Text = c.Name })
            .ToListAsync();
 
-       return Result.Ok(res).ToResultDto();
+       return Result.Ok(result).ToResultDto();
    }
 
    public async Task<ResultDto<TitleDto>> CreateAsync(CreateUpdateTitleDto input)

@@ -32,12 +32,12 @@ public class CurrencyUpdatedEventLocalHandler :
 
     protected override Dictionary<string, string> GetScopeInformation(CurrencyUpdatedLocalEto eventData)
     {
-        var list = base.GetScopeInformation(eventData);
+        var information = base.GetScopeInformation(eventData);
 
-        list.Add("TenantId", eventData.TenantId.ToString());
-        list.Add("CurrencyId", eventData.CurrencyId.ToString());
+        information.Add("TenantId", eventData.TenantId.ToString());
+        information.Add("CurrencyId", eventData.CurrencyId.ToString());
 
-        return list;
+        return information;
     }
 
 }
